@@ -18,7 +18,7 @@ namespace Obmevik.ExpandedPostgame
     internal sealed class ExperimentalBlueprints : Serviceable
     {
         internal const string SoilName = "obmevik.expandedpostgame_FertileSoil";
-        static readonly Random random = new Random();
+        static readonly System.Random random = new System.Random();
         static readonly string[] pool = { "Homestead", "Rainpunk Foundry", "Finesmith", SoilName, "obmevik.expandedpostgame_LumberjackHutGrove", "obmevik.expandedpostgame_DeepMine" };
         /// <summary>
         /// True only while Buy is inside GrantWildPick, so the grant prefix can tell an amber

@@ -194,8 +194,8 @@ namespace Obmevik.ExpandedPostgame
             Progression.TickExpedition(deltaTime);
             PostgameOrders.Tick(deltaTime);
             // One settlement cycle is the sum of the three season lengths.
-            double settlementDuration = G.CalendarService.GetDuration(Season.Firstspring)
-                + G.CalendarService.GetDuration(Season.Harvest) + G.CalendarService.GetDuration(Season.Coldspring);
+            double settlementDuration = G.CalendarService.GetDuration(Season.Drizzle)
+                + G.CalendarService.GetDuration(Season.Clearance) + G.CalendarService.GetDuration(Season.Storm);
             State.AdvanceCycleTime(deltaTime, settlementDuration);
             if (Time.unscaledTime < refreshAt)
             {

@@ -42,7 +42,7 @@ namespace Obmevik.ExpandedPostgame {
 
         internal static void AddLegacyCounts(ref int total, ref int done, ref int forbidden, ref int forbiddenDone) {
             var stats = GameIntegration.G.StateService.Stats;
-            foreach (var level in new[] { DangerLevel.Severe, DangerLevel.Forbidden }) {
+            foreach (var level in new[] { DangerLevel.Dangerous, DangerLevel.Forbidden }) {
                 int known = All.Count(g => g.wasDiscovered && g.dangerLevel == level);
                 // Counts glades the stats recorded as discovered but history lacks, never below
                 // zero.

@@ -89,7 +89,7 @@ internal sealed class OutpostActions : Serviceable {
     internal static void ClaimCondition(ShieldStage stage) {
         if (!GameIntegration.HasOutpost) return;
         // && binds tighter than ||, so each stage is checked only against its own condition.
-        if (stage == ShieldStage.Wayshrines && CompletedForbidden >= RequiredForbidden ||
+        if (stage == ShieldStage.ForbiddenGlades && CompletedForbidden >= RequiredForbidden ||
             stage == ShieldStage.Hearths && MaxHearths >= 3)
             if (State.CompleteStage(stage)) OutpostWindow.PlayUpgradeButtonSound();
         // Runs even when no stage was completed, so the counts shown stay current.

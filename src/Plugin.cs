@@ -34,10 +34,10 @@ public sealed class Plugin : BaseUnityPlugin
         // for "Purging fire cost", else 50. Boxed ints and floats must be requested with the exact
         // matching T or the unboxing cast throws.
         object value = section == "Rewards" && key != "Enable extra rewards"
-            ? key == "Additional Citadel rewards percentage" ? 50f
+            ? key == "Additional Citadel rewards percentage" ? (object)50f
                 : key == "Seal fragments" ? 5 : 2
             : section == "Expedition"
-                ? key == "Duration in seconds" ? 300f * Multiplier("Forest expedition time") : Scale(key == "Purging fire cost" ? 20 : 50, "Forest expedition cost")
+                ? key == "Duration in seconds" ? (object)(300f * Multiplier("Forest expedition time")) : Scale(key == "Purging fire cost" ? 20 : 50, "Forest expedition cost")
                 : Instance.Config[new(section, key)].BoxedValue;
         return (T)value;
     }
@@ -73,7 +73,7 @@ public sealed class Plugin : BaseUnityPlugin
         ATS_API.Helpers.EventBus.OnInitReferences.RemoveListener(GameIntegration.RegisterOutpost);
         ModdedSaveManager.StopListeningForLoadedSaveData(Info.Metadata.GUID, LoadedSave);
         // Harmony is null if Awake failed before creating it.
-        harmony?.UnpatchSelf();
+        harmony?.UnpatchAll(harmony.Id);
     }
 }
 

@@ -1,11 +1,14 @@
 using System.Linq;
 using Eremite.Model;
+using QFSW.QC;
 using UnityEngine;
 namespace Obmevik.ExpandedPostgame
 {
     public static class PostgameDebugCommands
     {
+        [Command]
         public static string UnlockOrders() { return PostgameOrders.UnlockOrders(); }
+        [Command]
         public static string Cash()
         {
             if (!GameIntegration.Ready) return "Load a settlement first.";
@@ -14,6 +17,7 @@ namespace Obmevik.ExpandedPostgame
             GameIntegration.G.StorageService.Store(new Good(amber.Name, 5000), StorageOperationType.custom);
             return "Added 5,000 amber.";
         }
+        [Command]
         public static string UnlockExpeditions()
         {
             if (!GameIntegration.Active) return "Enter postgame first.";
@@ -21,6 +25,7 @@ namespace Obmevik.ExpandedPostgame
             GameIntegration.State.DebugExpeditionsUnlocked = true;
             return "Expeditions unlocked for this settlement. Rites and hostility unchanged.";
         }
+        [Command]
         public static string AdvanceExpedition(float percent = 99f)
         {
             if (!GameIntegration.Active || !GameIntegration.State.ExpeditionRunning) return "Send an expedition first.";

@@ -92,7 +92,7 @@ public sealed class PostgameHud : MonoBehaviour {
     // above it.
     var groups = Rules.VisibleMilestones(state)
       .GroupBy(m => new {
-             m.Reputation, Blueprint = m.Reward == RewardKind.Blueprint ||
+             m.Reputation, Blueprint = m.Reward == RewardKind.BlueprintChoice ||
                                        m.Reward == RewardKind.WildcardBlueprint });
     foreach (var group in groups) {
       var grouped = group.ToArray();

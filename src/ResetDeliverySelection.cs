@@ -6,16 +6,11 @@ using Eremite.Model;
 using Eremite.Model.Orders;
 using Eremite.Model.State;
 using Eremite.Services;
-using Eremite.View.Cameras;
 using Eremite.View.HUD;
 using Eremite.View.HUD.Construction;
-using Eremite.View.HUD.Effects;
 using Eremite.View.HUD.Orders;
-using Eremite.View.HUD.World;
-using Eremite.Views;
 using HarmonyLib;
 using QFSW.QC;
-using QFSW.QC.Actions;
 using UnityEngine;
 using UnityEngine.UI;
 

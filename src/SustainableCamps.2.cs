@@ -1,7 +1,6 @@
 using Eremite;
 using Eremite.Buildings;
 using Eremite.Characters;
-using Eremite.Controller.Generator;
 using Eremite.Map;
 using Eremite.Model;
 using Eremite.View.HUD;

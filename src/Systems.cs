@@ -8,7 +8,6 @@ namespace Obmevik.ExpandedPostgame;
 
 // Save/replay structures. The order list itself, including selected
 // choices and completions, is persisted in CityOrdersState.
-    public enum CityOrder { Outpost, Calm, Rites, Housing, Population, FoodNeeds, Standing4, Packs, Sales, Shopping, FoodStock, Hostility, Services, Clothing, Resolve, Standing6, Mysteries }
     /// <summary>
     /// Saved progress for one order slot.
     /// </summary>
@@ -169,7 +168,7 @@ namespace Obmevik.ExpandedPostgame;
             if (CityOrdersData.Tier(kind) == 2) { if (first == "Amber") firstAmount /= 2; if (second == "Amber") secondAmount /= 2; }
             // Outpost and Housing offer a common choice, other tier 1 orders an uncommon one, and
             // tier 2 orders a rare one.
-            var choice = kind == CityOrder.Outpost || kind == CityOrder.Housing ? RewardKind.Commons : CityOrdersData.Tier(kind) == 1 ? RewardKind.Uncommons : RewardKind.Rares;
+            var choice = kind == CityOrder.Outpost || kind == CityOrder.Housing ? RewardKind.BlueprintChoice : CityOrdersData.Tier(kind) == 1 ? RewardKind.EpicCornerstoneChoice : RewardKind.LegendaryCornerstoneChoice;
             return new[] { new CityOrderRewardSpec(first, firstAmount), new CityOrderRewardSpec(second, secondAmount), new CityOrderRewardSpec(choice) };
         }
         internal static int Reputation => 1;
