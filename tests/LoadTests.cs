@@ -22,7 +22,7 @@ namespace Obmevik.ExpandedPostgame.Tests
                 .SelectMany(info => info.Prefixes.Concat(info.Postfixes).Concat(info.Transpilers).Concat(info.Finalizers))
                 .Where(patch => patch.owner == GameIntegration.Id).Select(patch => patch.PatchMethod.DeclaringType).ToHashSet();
             var classes = typeof(Plugin).Assembly.GetTypes().Where(t => t.GetCustomAttributes(typeof(HarmonyPatch), false).Length > 0);
-            Assert.Empty(classes.Where(t => !applied.Contains(t)));
+            Assert.All(classes, t => Assert.Contains(t, applied));
         }
     }
 }
