@@ -299,7 +299,8 @@ namespace Obmevik.ExpandedPostgame
                         condition = amount > 2000;
                         break;
                     case CityOrder.Hostility:
-                        amount = sim.HostilityService.Points.Value;
+                        // The running total: the service's points count within the current level.
+                        amount = OutpostActions.CurrentHostility();
                         condition = amount < 100;
                         break;
                     case CityOrder.Resolve:

@@ -39,6 +39,15 @@ internal sealed class OutpostActions : Serviceable {
         CompletedForbidden = forbidden.Count(IsCleared);
         GladeHistory.AddLegacyCounts(ref TotalGlades, ref CompletedGlades, ref TotalForbidden, ref CompletedForbidden);
         State.ReconcileBlueprintMarkers(G.StateService.ReputationRewards.wildPicksLeft);
+        // Cornerstone and wildcard milestones count as selected once the game no longer holds the
+        // pick they granted; wildcard picks are not told apart, so the oldest milestone goes first.
+        foreach (var marker in State.MilestoneCornerstones)
+            if (!G.StateService.Cornerstones.currentPicks.Any(p => p.id == marker.Value) && !State.SelectedMilestones.Contains(marker.Key))
+                State.SelectedMilestones.Add(marker.Key);
+        while (State.PendingWildcardMilestones.Count > G.StateService.Effects.wildcardPicks) {
+            State.SelectedMilestones.Add(State.PendingWildcardMilestones[0]);
+            State.PendingWildcardMilestones.RemoveAt(0);
+        }
         // Only finished hearths at the last hub tier count toward the Hearths stage.
         MaxHearths = G.BuildingsService.Hearths.Values.Count(h => h.IsFinished() && h.state.hubIndex >= Settings.hubsTiers.Length - 1);
         // Depends on the glade counts set above, and on completed stages.

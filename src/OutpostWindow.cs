@@ -406,6 +406,8 @@ namespace Obmevik.ExpandedPostgame
             // This snapshot is compared in Update, so the page rebuilds when expeditions unlock
             // while it is open.
             expeditionUnlocked = State.ExpeditionsUnlocked;
+            // The window outlives the settlement, so a prestige choice made in an earlier one is dropped.
+            if (PrestigeExpeditions.Level < 1) prestigeExpeditionSelected = false;
             SectionHeading(() => "Expeditions");
             if (!expeditionUnlocked)
             {

@@ -50,6 +50,13 @@ namespace Eremite.Services
         {
             State.wildcardPicks += amount;
         }
+
+        // The player spends a wildcard pick on a blueprint of their choice.
+        public void UseWildcardPick(BuildingModel building)
+        {
+            State.wildcardPicks--;
+            GameContentService.Unlock(building);
+        }
     }
 
     public partial class ProductionCalculator : Serviceable

@@ -49,6 +49,7 @@ namespace Eremite.Services
         {
             StateService.GameObjectives.hasWon = true;
             StateService.GameObjectives.finished = true;
+            UnityEngine.Object.FindObjectOfType<Eremite.View.HUD.Result.GameResultPopup>(true)?.Show(true);
         }
     }
 
@@ -165,7 +166,13 @@ namespace Eremite.Services
             {
                 regularRewardsToCollect--;
             }
-            State.currentPick = CreateNextPicks();
+            State.currentPick = null;
+        }
+
+        // Each frame: the next pick is drawn once the previous one was taken.
+        public void Update()
+        {
+            if (State.currentPick == null) State.currentPick = CreateNextPicks();
         }
 
         public bool CanAffordReroll()
@@ -234,6 +241,14 @@ namespace Eremite.Services
             State.rerollsLeft--;
             pick.seed = random.Next();
             pick.options = Draw(pick.options.Count, pick.options);
+            OnPicksChanged.OnNext(Unit.Default);
+        }
+
+        // The player takes one option of a pick: its effect applies and the pick is gone.
+        public void RewardPicked(CornerstonePickState pick, string option)
+        {
+            Settings.GetEffect(option).Apply();
+            State.currentPicks.Remove(pick);
             OnPicksChanged.OnNext(Unit.Default);
         }
 

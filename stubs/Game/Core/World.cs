@@ -130,7 +130,8 @@ namespace Eremite.Services
                     }
                 }
             }
-            return true;
+            // A mine stands only over ore.
+            return mapObject is not Mine mine || mine.IsOnRequiredOre();
         }
     }
 

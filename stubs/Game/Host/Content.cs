@@ -26,13 +26,14 @@ namespace Eremite
             "Icon_UI_OrderUpgradeBuilding", "Icon_UI_OrderWelcomePeople", "Icon_UI_Services", "Monitor_Icon_Blueprint",
             "Icon_UI_Experience", "Icon_WorldMap_SealFragment", "Icon_MetaReward_EmbarkationPoints", "Icon_MetaReward_CornerstoneReroll",
             "Icon_MetaReward_BlueprintChoice", "Icon_MetaReward_MoreTradeRoutes", "Icon_TradeRoutesButton", "Icon_Lock",
-            "Icon_PrestigeMod_PrestigiousExpedition", "Icon_Spec_Forest_64x64", "FRAME_Swap", "Indicator Arrow Up"
+            "Icon_PrestigeMod_PrestigiousExpedition", "Icon_Spec_Forest_64x64", "FRAME_Swap", "Indicator Arrow Up",
+            "ForbiddenMark Icon", "Upgrade Frame Completed"
         };
         public static readonly string[] GoodNames =
         {
-            "Wood", "Planks", "Bricks", "Fabric", "Dye", "Simple Tools", "Amber", "Biscuits", "Pie", "Flour", "Grain", "Coal", "Oil",
+            "Wood", "Planks", "Bricks", "Fabric", "Dye", "Simple Tools", "Amber", "[Food Processed] Biscuits", "[Food Processed] Pie", "Flour", "Grain", "Coal", "Oil",
             "Stone", "Meat", "Fish", "Berries", "Herbs", "Reed", "Ale", "Wine", "Coats", "Boots", "Blight Fuel", "Parts", "Training Gear",
-            "Pack of Provisions", "Pack of Trade Goods", "Pack of Luxury Goods", "Drizzle Water", "Clearance Water", "Storm Water"
+            "Pack of Provisions", "Pack of Trade Goods", "Pack of Luxury Goods", "Pack of Building Materials", "Pack of Crops", "Drizzle Water", "Clearance Water", "Storm Water"
         };
         // The gathering camps: name, what the camp gathers (also a large deposit in the biome).
         private static readonly (string camp, string good)[] camps =
@@ -59,7 +60,7 @@ namespace Eremite
             holder.SetActive(false);
             prefabs = holder.transform;
             foreach (var name in SpriteNames) Icon(name);
-            content.Goods = GoodNames.Select(name => Named<GoodModel>(name, m => { m.displayName = Text(name); m.icon = Icon("Icon_Good_" + name); })).ToArray();
+            content.Goods = GoodNames.Select(name => Named<GoodModel>(name, m => { m.displayName = Text(name); m.icon = Icon("Icon_Good_" + name); m.canBeBurned = name is "Wood" or "Coal" or "Oil"; })).ToArray();
             var grade = Named<GradeModel>("Grade 1", g => g.level = 1);
             var category = Model<BuildingCategoryModel>("Production");
 
@@ -67,6 +68,7 @@ namespace Eremite
             content.Institutions = new[] { academy };
             var woodcutters = Building<CampModel, Camp>("Woodcutters Camp", category);
             woodcutters.recipes = new[] { Recipe<CampRecipeModel>("Wood", grade, (r, good) => r.refGood = good) };
+            woodcutters.prefab.gameObject.AddComponent<Buildings.Scaffoldings.ScaffoldingConstructionAnimator>();
             var mine = Building<MineModel, Mine>("Mine", category);
             mine.recipes = new[] { "Coal", "Stone" }.Select(g => Recipe<MineRecipeModel>(g, grade, (r, good) => r.producedGood = good)).ToArray();
             var charges = Effect<MineChargesBuildingPerkModel>("Deeper Shafts");
@@ -111,24 +113,37 @@ namespace Eremite
             var sound = new SoundRef { sounds = new[] { new SoundModel("Relic Resolved") } };
             content.Relics = new[]
             {
-                Named<RelicModel>("Dangerous Glade Event", r => { r.isGladeEvent = true; r.dangerLevel = DangerLevel.Dangerous; r.resolvedSound = sound; }),
-                Named<RelicModel>("Forbidden Glade Event", r => { r.isGladeEvent = true; r.dangerLevel = DangerLevel.Forbidden; r.resolvedSound = sound; }),
-                Named<RelicModel>("Ruins")
+                Relic("Dangerous Glade Event", DangerLevel.Dangerous, sound), Relic("Forbidden Glade Event", DangerLevel.Forbidden, sound), Relic("Ruins", DangerLevel.None, null)
             };
-            content.simpleSeasonalEffects = new[] { true, false }.Select(positive => Named<SimpleSeasonalEffectModel>(positive ? "Clear Skies" : "Heavy Rain", s =>
-                { s.displayName = Text(s.name); s.isPositive = positive; s.isInCustomMode = true; s.effect = Effect<EffectModel>(s.name + " Effect"); })).ToArray();
+            Building<BuildingModel, Hearth>("Hearth", category).canBePicked = false;
+            content.simpleSeasonalEffects = new[] { ("Clear Skies", true), ("Heavy Rain", false), ("Warm Winds", true), ("Thick Fog", false) }.Select(e => Named<SimpleSeasonalEffectModel>(e.Item1, s =>
+                { s.displayName = Text(s.name); s.isPositive = e.Item2; s.isInCustomMode = true; s.effect = Effect<EffectModel>(s.name + " Effect"); })).ToArray();
             content.traders = new[] { Named<TraderModel>("Trader", t => t.merchandise = new[] { new TraderMerch { Chance = 1, reward = Effect<EffectModel>("Trader Perk", EffectRarity.Uncommon) } }) };
             content.altarEffects = new[] { Named<AltarEffectModel>("Altar Effect", a => a.upgradedEffect = Effect<EffectModel>("Stormforged Perk", EffectRarity.Legendary)) };
             content.hubsTiers = new[] { 1, 2 }.Select(tier => new HubTierModel { effect = Effect<EffectModel>("Hearth Tier " + tier) }).ToArray();
             content.ordersTiers = new[] { Model<OrderTierModel>("Order Tier 1") };
+            content.tradeRoutesConfig = Named<TradeRoutesConfig>("Trade Routes", t => { t.offersAmount = 2;
+                t.standingLevels = new[] { 10, 20, 30, 0 }.Select((value, level) => new TradeStandingLevel { valueToAdvance = value, label = "Standing " + level }).ToArray(); });
             Effect<GoodsEffectModel>("Goods Reward").label = Model<LabelModel>("Goods");
             Effect<ReputationEffectModel>("Order Reputation").amount = 1;
             PrestigeModifiers = Enumerable.Range(1, 20).Select(level => Effect<EffectModel>("Prestige Modifier " + level)).ToArray();
+            content.metaCurrencies = new[] { "Coins", "Supplies" }.Select(name => Named<MetaCurrencyModel>(name, m => { m.displayName = Text(name); m.icon = Icon("Icon_" + name); })).ToArray();
             metaConfig = Named<MetaConfig>("Meta Config", m => { m.expPerReputationPoint = 10; m.expForVictory = 100; m.levels = Enumerable.Range(1, 10).Select(l => new LevelModel { expCeiling = 100 * l }).ToArray(); });
 
             content.recipes = content.Buildings.SelectMany(Recipes).ToArray();
             content.gatherersHutsRecipes = content.recipes.OfType<GathererHutRecipeModel>().ToArray();
             return content;
+        }
+
+        // A glade event or ruin: a building villagers investigate, not a blueprint.
+        private static RelicModel Relic(string name, DangerLevel level, SoundRef sound)
+        {
+            var relic = Building<RelicModel, Relic>(name, Model<BuildingCategoryModel>("Relics"));
+            relic.canBePicked = false;
+            relic.isGladeEvent = level != DangerLevel.None;
+            relic.dangerLevel = level;
+            relic.resolvedSound = sound;
+            return relic;
         }
 
         private static DifficultyModel Difficulty(int prestige) => Named<DifficultyModel>(prestige > 0 ? "Prestige " + prestige : "Veteran", d =>
@@ -179,7 +194,7 @@ namespace Eremite
 
         private static T Resource<T>(string name, string good, GradeModel grade) where T : ResourceModel => Named<T>(name, r =>
         {
-            r.displayName = Text(name); r.icon = Icon("Icon_" + name); r.type = ResourceSize.Large; r.size = new Vector2Int(2, 2);
+            r.displayName = Text(name); r.icon = Icon("Icon_" + name); r.type = ResourceSize.Large; r.size = r is NaturalResourceModel ? Vector2Int.one : new Vector2Int(2, 2);
             r.charges = 10; r.minGradeToCollect = grade; r.production = Ref(good, 1); r.prefabs = new[] { Art(name, prefabs) };
         });
 

@@ -41,6 +41,7 @@ namespace Eremite
             GameController.Instance = new GameController(services);
             MainController.Instance.IronmanService.Active = ironman;
             services.StateService.Conditions.seed = seed;
+            services.StateService.Engine.startTime = Time.realtimeSinceStartup;
             services.GameSealService.sealedBiome = sealedBiome;
             var biome = services.BiomeService;
             biome.Biome = Settings.biomes.First(b => b.isTutorialBiome == tutorial);
@@ -54,7 +55,13 @@ namespace Eremite
             services.ReputationService.ReputationToWin = ReputationToWin;
             ModdedSaveManager.BeginSettlement();
             foreach (var modifier in biome.Difficulty.modifiers.Take(prestige)) modifier.Apply();
+            services.StateService.Conditions.rewards = Settings.metaCurrencies.Select(c => new MetaCurrency(c.Name, 40)).ToList();
+            // The settlement's scene: normal speed, its HUD.
+            Time.timeScale = 1f;
+            ShowHud();
             foreach (var panel in Object.FindObjectsOfType<GameProgressionPanel>(true)) panel.CacheState();
+            CreateOrdersViews();
+            CreateBuildingViews();
             services.Loaded = true;
             return services;
         }
@@ -65,7 +72,9 @@ namespace Eremite
             for (int i = 0; i < frames; i++)
             {
                 EngineHost.Frame(deltaTime);
-                if (GameController.IsGameActive) Services.ReputationService.ResolveCalculator.Update();
+                if (!GameController.IsGameActive) continue;
+                Services.ReputationService.ResolveCalculator.Update();
+                Services.ReputationRewardsService.Update();
             }
         }
 

@@ -90,9 +90,9 @@ namespace Eremite.Model
         public NeedModel[] needs = new NeedModel[0];
     }
 
-    public partial class RelicModel : ScriptableObject
+    // A glade event or ruin is a building of the map.
+    public partial class RelicModel : Eremite.Buildings.BuildingModel
     {
-        public string Name => name;
         public bool isGladeEvent;
         public DangerLevel dangerLevel;
         public Eremite.Model.Sound.SoundRef resolvedSound;

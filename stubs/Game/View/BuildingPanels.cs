@@ -152,6 +152,8 @@ namespace Eremite.Buildings.UI
             progressBar.value = mine.GetChargesLeft();
             progressText.text = mine.GetChargesLeft() + "/" + mine.GetMaxCharges();
         }
+
+        public void OnToggleClicked() => ((Mine)building).SwitchProductionOf(recipe);
     }
 
     public partial class UpgradePerkSlot : MonoBehaviour

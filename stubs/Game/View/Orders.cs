@@ -84,6 +84,7 @@ namespace Eremite.View.HUD.Orders
         {
             this.popup = popup;
             this.order = order;
+            order.seen |= order.started;
             gameObject.SetActive(true);
             active.gameObject.SetActive(order.picked);
             toPick.gameObject.SetActive(!order.picked);
@@ -140,14 +141,15 @@ namespace Eremite.View.HUD.Orders
         }
     }
 
-    public partial class OrderPickPopup : Popup
+    // Opened by name with one argument, so it has no other Show.
+    public partial class OrderPickPopup : MonoBehaviour
     {
         private OrderState order;
 
         public void Show(OrderState order)
         {
             this.order = order;
-            Show();
+            gameObject.SetActive(true);
         }
 
         public void PickFirst(OrderState order)
@@ -158,7 +160,7 @@ namespace Eremite.View.HUD.Orders
         public void Pick(OrderPickState pick)
         {
             Serviceable.GameServices.OrdersService.OrderPicked(order, pick);
-            Hide();
+            gameObject.SetActive(false);
         }
     }
 
@@ -167,11 +169,12 @@ namespace Eremite.View.HUD.Orders
         private Button button;
     }
 
-    // Keeps the orders it was given and shows the tracked ones.
+    // Keeps the orders it was given and shows the tracked ones with each objective's progress.
     public partial class OrdersHUD : MonoBehaviour
     {
         private List<OrderState> orders = new List<OrderState>();
         public List<OrderState> tracked = new List<OrderState>();
+        public List<string> progress = new List<string>();
 
         private void UpdateSlots()
         {
@@ -181,7 +184,13 @@ namespace Eremite.View.HUD.Orders
         private void SetUpSlots(List<OrderState> orders)
         {
             this.orders = orders;
-            tracked = orders.Where(o => o.tracked && !o.completed).ToList();
+        }
+
+        private void Update()
+        {
+            tracked = orders.Where(o => o.picked && o.tracked && !o.completed).ToList();
+            progress = tracked.Select(o => string.Join(", ", Serviceable.Settings.orders.First(m => m.Name == o.model).GetLogics(o.setIndex)
+                .Select((logic, i) => logic.GetAmountText(o.objectives[i])))).ToList();
         }
     }
 }

@@ -28,6 +28,7 @@ namespace Eremite.View.HUD.Result
             this.hasWon = hasWon;
             SetUpDynamicTexts(hasWon);
             Show();
+            progressionPanel.SetUp();
             progressionPanel.ShowProgress();
             PlayResultSound();
         }
@@ -59,11 +60,16 @@ namespace Eremite.View.HUD.Result
             cachedState = new LevelState { level = SavedState.level, exp = SavedState.exp, targetExp = SavedState.targetExp };
         }
 
-        public void ShowProgress()
+        // Gathers what the settlement earned before it is shown.
+        public void SetUp()
         {
             gainedCurrency.Clear();
             foreach (MetaCurrency currency in Serviceable.StateService.Conditions.rewards)
                 gainedCurrency[currency.name] = (gainedCurrency.TryGetValue(currency.name, out int amount) ? amount : 0) + currency.amount;
+        }
+
+        public void ShowProgress()
+        {
             for (int i = 0; i < goalsSlots.Count; i++)
             {
                 if (i < completedGoals.Count)

@@ -389,8 +389,9 @@ namespace Eremite.Buildings
 
         public MineRecipeModel GetRecipeModel(RecipeState recipe) => model.recipes.First(r => r.Name == recipe.model);
 
-        public override IEnumerable<string> GetPossibleProducts() =>
-            model.recipes.Select(r => r.producedGood.Name).Distinct();
+        // The goods of the recipes it runs.
+        public override IEnumerable<string> GetPossibleProducts() => state.recipes.Where(r => r.active).Select(GetRecipeModel)
+            .SelectMany(r => r.extraProduction.Select(g => g.Name).Prepend(r.producedGood.Name)).Distinct();
 
         public bool IsOnRequiredOre() => GetOreUnderMine().Length > 0;
 

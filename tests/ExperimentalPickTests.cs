@@ -1,0 +1,74 @@
+using System.Linq;
+using Eremite;
+using Eremite.Buildings;
+using Eremite.Model;
+using UnityEngine;
+using Xunit;
+
+namespace Obmevik.ExpandedPostgame.Tests
+{
+    public class ExperimentalPickTests
+    {
+        // A postgame settlement with a finished outpost and the amber for one experimental card.
+        private static void Postgame()
+        {
+            Host.Start();
+            GameHost.Win();
+            GameHost.Frame();
+            GameHost.Place(GameIntegration.OutpostName, new Vector2Int(4, 4));
+            GameHost.Frame(11);
+            GameIntegration.G.StorageService.Store(new Good("Amber", 150), StorageOperationType.Base);
+        }
+
+        [Fact]
+        public void ExperimentalCardOffersLockedAddedBuildingsWithoutRerollOrExtend()
+        {
+            Postgame();
+            var rewards = GameIntegration.G.ReputationRewardsService;
+            var state = GameIntegration.G.StateService.ReputationRewards;
+            rewards.rerollsLeft = rewards.extendsLeft = 1;
+            ExperimentalBlueprints.Buy();
+
+            var added = new[] { LumberjackHut.Name, DeepMine.Name, ExperimentalBlueprints.SoilName }.Concat(GeyserBlueprints.Names)
+                .Concat(SustainableCamps.Kinds.Select(k => k.Name)).ToArray();
+            var offered = state.currentPick.options;
+            Assert.Equal(3, offered.Count);
+            Assert.All(offered, o => Assert.Contains(o.building, added));
+            Assert.All(offered, o => Assert.Equal("Experimental", o.set));
+            Assert.Equal(0, GameIntegration.G.StorageService.GetAmount("Amber"));
+            Assert.False(rewards.CanAffordReroll());
+            Assert.False(rewards.CanExtend());
+            var before = offered.Select(o => o.building).ToArray();
+            rewards.Reroll();
+            rewards.Extend();
+            Assert.Equal(before, state.currentPick.options.Select(o => o.building));
+
+            var picked = GameHost.Settings.GetBuilding(offered[0].building);
+            rewards.SetRewardAsPicked(offered[0]);
+            Assert.True(GameIntegration.G.GameContentService.IsUnlocked(picked));
+            Assert.Empty(GameIntegration.State.ExperimentalBlueprintQueue);
+
+            // A normal wild pick afterwards is the game's own.
+            rewards.GrantWildPick();
+            Assert.All(state.currentPick.options, o => Assert.Null(o.set));
+            Assert.True(rewards.CanAffordReroll());
+        }
+
+        [Fact]
+        public void ExperimentalCardBoughtDuringAnOpenPickIsOfferedAfterItStillLocked()
+        {
+            Postgame();
+            var rewards = GameIntegration.G.ReputationRewardsService;
+            var state = GameIntegration.G.StateService.ReputationRewards;
+            rewards.rerollsLeft = 1;
+            rewards.GrantWildPick();
+            ExperimentalBlueprints.Buy();
+            Assert.All(state.currentPick.options, o => Assert.Null(o.set));
+
+            rewards.SetRewardAsPicked(state.currentPick.options[0]);
+            GameHost.Frame();
+            Assert.All(state.currentPick.options, o => Assert.Equal("Experimental", o.set));
+            Assert.False(rewards.CanAffordReroll());
+        }
+    }
+}
