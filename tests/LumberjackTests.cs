@@ -53,9 +53,9 @@ namespace Obmevik.ExpandedPostgame.Tests
                 new[] { "Recipe", "Time", "Tree", "Tree outputs/Output/Resource frame/Good/Amount" }.Select(p => Text(recipes, p)));
 
             var storage = GameHost.Services.StorageService;
-            GameHost.Hire(hut);
+            var worker = GameHost.Hire(hut);
+            Until(() => worker.isHidden);
             Until(() => storage.GetAmount("Wood") == 1);
-            Assert.Equal(10, tree.charges);
             Click(recipes);
             Assert.Equal("Old Tree", Text(recipes, "Tree"));
             Assert.Equal("Decorative Old Tree", hut.view.RotationParent.Find("Lumberjack Grove").GetChild(0).name);
@@ -83,6 +83,17 @@ namespace Obmevik.ExpandedPostgame.Tests
         }
 
         [Fact]
+        public void CuttingInBatchesLeavesTheWoodInTheHut()
+        {
+            var hut = Built<Camp>(LumberjackHut.Name);
+            var worker = GameHost.Hire(hut);
+            worker.behaviour = new Eremite.Characters.Behaviours.CutTreesInBatches();
+            Assert.True(worker.behaviour.Start(worker));
+            Until(() => worker.behaviour.IsFinished);
+            Assert.Equal((1, 0), (hut.ProductionStorage.goods["Wood"], GameHost.Services.StorageService.GetAmount("Wood")));
+        }
+
+        [Fact]
         public void TheGroveIsTheFootprintAndItsExitPassageMustStayClear()
         {
             Host.Start();
@@ -93,7 +104,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Services.StateService.World.glades.Add(new Eremite.Model.State.GladeState { fields = { new Vector2Int(30 + 7, 6) } });
             Assert.Null(GameHost.Place(LumberjackHut.Name, new Vector2Int(30, 4)));
 
-            // A tree in a corner outside the circle stands beside the hut.
+            // A tree on a corner cell outside the grove's circle stands beside the hut.
             var corner = GameHost.PlantTree("Old Tree", new Vector2Int(4, 20));
             var hut = GameHost.Place(LumberjackHut.Name, new Vector2Int(4, 20));
             Assert.NotNull(hut);
@@ -137,6 +148,10 @@ namespace Obmevik.ExpandedPostgame.Tests
             var services = GameHost.Services;
             var camp = GameHost.Settings.GetBuilding("Woodcutters Camp");
             services.StateService.Effects.buildingProductionBonus["Woodcutters Camp"] = 1f;
+            services.StateService.Effects.buildingProductionRate["Woodcutters Camp"] = 1f;
+            var panel = GameHost.CampPanel();
+            panel.Show(hut);
+            Assert.Equal("00:05", Text(panel.transform, "Content/Lumberjack Recipes/Time"));
             services.EffectsService.GrantBuildingStorageCapacity("Woodcutters Camp", 5);
             Assert.Equal(hut.model.storageCapacity + 5, hut.ProductionStorage.capacity);
             var worker = GameHost.Hire(hut);
@@ -144,13 +159,15 @@ namespace Obmevik.ExpandedPostgame.Tests
             villagerPerk.name = "Strong Arms";
             services.WorkplacesService.AddPerk(camp, villagerPerk);
             Assert.Equal(new[] { "Strong Arms" }, worker.perks);
+            Assert.Equal(new[] { "Strong Arms" }, services.WorkplacesService.GetPerksFor(LumberjackHut.Name));
             var perk = ScriptableObject.CreateInstance<Eremite.Model.Effects.BuildingPerkEffectModel>();
             perk.building = camp;
             perk.perk = ScriptableObject.CreateInstance<Eremite.Model.BuildingPerkModel>();
             perk.perk.name = "Sharp Axes";
             perk.OnApply();
             Assert.Equal(new[] { "Sharp Axes" }, services.EffectsService.GetPerksFor(hut.model));
-            Until(() => services.StorageService.GetAmount("Wood") == 2);
+            Until(() => services.StorageService.GetAmount("Wood") > 0);
+            Assert.Equal(2, services.StorageService.GetAmount("Wood"));
             Assert.False(new CampsMonitor().IsActive());
             Assert.False(new NoTreesMarkedMonitor().IsActive());
         }

@@ -95,6 +95,9 @@ namespace Obmevik.ExpandedPostgame.Tests
             var effects = services.StateService.Effects;
             // Each node's good takes the bonus of the source camp that gathers it.
             effects.buildingProductionBonus["Herbalist's Camp"] = 1f;
+            effects.buildingProductionRate["Herbalist's Camp"] = 1f;
+            var recipes = Panel(garden);
+            Assert.Equal("00:10", Text(recipes, "Time"));
             services.EffectsService.GrantBuildingStorageCapacity("Forager's Camp", 3);
             services.EffectsService.GrantBuildingStorageCapacity("Herbalist's Camp", 5);
             Assert.Equal(garden.model.storageCapacity + 5, garden.ProductionStorage.capacity);
@@ -103,8 +106,10 @@ namespace Obmevik.ExpandedPostgame.Tests
             perk.name = "Keen Eyes";
             services.WorkplacesService.AddPerk(GameHost.Settings.GetBuilding("Forager's Camp"), perk);
             Assert.Equal(new[] { "Keen Eyes" }, worker.perks);
+            Assert.Equal(new[] { "Keen Eyes" }, services.WorkplacesService.GetPerksFor(garden.ModelName));
             Until(() => services.StorageService.GetAmount("Berries") == 1);
-            SustainableCamps.Next(garden);
+            Click(recipes);
+            Assert.Equal("00:05", Text(recipes, "Time"));
             Until(() => services.StorageService.GetAmount("Herbs") > 0);
             Assert.Equal(2, services.StorageService.GetAmount("Herbs"));
 

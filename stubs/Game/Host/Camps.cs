@@ -1,6 +1,5 @@
 // Stand-in for the game, host side: trees and deposits on the map, workers, and the camp panels.
 using System.Linq;
-using System.Reflection;
 using Eremite.Buildings;
 using Eremite.Buildings.UI;
 using Eremite.Characters.Villagers;
@@ -66,11 +65,10 @@ namespace Eremite
             var slots = Enumerable.Range(0, 3).Select(i =>
             {
                 var slot = UIRect("Recipe slot", recipes).gameObject.AddComponent<GathererHutRecipeSlot>();
-                var slotFields = typeof(BaseRecipeSlot);
-                slotFields.GetField("nameText", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(slot, Label("Name", slot.transform));
                 var checkmark = new GameObject("Checkmark");
                 checkmark.transform.SetParent(slot.transform, false);
-                slotFields.GetField("toggleCheckmark", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(slot, checkmark);
+                SetBase(slot, "nameText", Label("Name", slot.transform));
+                SetBase(slot, "toggleCheckmark", checkmark);
                 return slot;
             }).ToList();
             Set(panel, "recipeSlots", slots);
