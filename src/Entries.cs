@@ -93,6 +93,7 @@ namespace Obmevik.ExpandedPostgame
                 for (var i = 0; i < State.Orders.Count; i++) Views.Add(new OrderState { id = -210000 - i, tierModel = Settings.ordersTiers.First().Name, objectives = new[] { new ObjectiveState() }, picks = new List<OrderPickState>() });
                 Sync();
                 Revision++;
+                RefreshHud();
             }
             // The unlocked count is taken before advancing so any unlock during this step can be
             // detected.

@@ -151,6 +151,7 @@ namespace Obmevik.ExpandedPostgame
             PostgameOrders.Spend(price);
             state.Purchases["experimental"] = OutpostActions.Count("experimental") + 1;
             SoundsManager.PlaySoundEffect(Sounds.TraderTransactionCompleted);
+            GameIntegration.Message = "";
         }
     }
 

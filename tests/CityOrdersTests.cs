@@ -238,6 +238,9 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.SaveAndReload();
             GameHost.Frame();
             Assert.False(PostgameOrders.Views[0].tracked);
+            // Tracked again after the load: the HUD shows the loaded order.
+            EngineHost.Click(popup.GetComponentsInChildren<Toggle>().First().gameObject);
+            Assert.Equal(new[] { "0/1" }, Progress());
         }
     }
 }

@@ -27,7 +27,12 @@ namespace Obmevik.ExpandedPostgame.Tests
             var rewards = GameIntegration.G.ReputationRewardsService;
             var state = GameIntegration.G.StateService.ReputationRewards;
             rewards.rerollsLeft = rewards.extendsLeft = 1;
+            GameIntegration.G.StorageService.Remove(new Good("Amber", 1), StorageOperationType.Base);
             ExperimentalBlueprints.Buy();
+            Assert.Equal("Not enough amber.", GameIntegration.Message);
+            GameIntegration.G.StorageService.Store(new Good("Amber", 1), StorageOperationType.Base);
+            ExperimentalBlueprints.Buy();
+            Assert.Equal("", GameIntegration.Message);
 
             var added = new[] { LumberjackHut.Name, DeepMine.Name, ExperimentalBlueprints.SoilName }.Concat(GeyserBlueprints.Names)
                 .Concat(SustainableCamps.Kinds.Select(k => k.Name)).ToArray();
