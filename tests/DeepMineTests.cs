@@ -4,7 +4,6 @@ using Eremite.Buildings;
 using Eremite.Characters.Villagers;
 using Eremite.Model;
 using Eremite.Model.Effects;
-using Eremite.Services.Monitors;
 using Eremite.View.HUD;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,7 +30,7 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var mine = Postgame();
             Assert.True(mine.IsFinished());
-            Assert.False(new MinesMonitor().IsActive());
+            Assert.Empty(GameHost.Alerts);
             GameHost.PlaceOre(new Vector2Int(40, 40), 5);
             var overlay = new GameObject("Mine Plan").AddComponent<MinePlanOverlay>();
             overlay.Show(mine, new[] { new Eremite.View.Field { position = new Vector2Int(40, 40) } });

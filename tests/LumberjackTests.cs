@@ -3,7 +3,6 @@ using System.Linq;
 using Eremite;
 using Eremite.Buildings;
 using Eremite.Controller.Effects;
-using Eremite.Services.Monitors;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -168,8 +167,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal(new[] { "Sharp Axes" }, services.EffectsService.GetPerksFor(hut.model));
             Until(() => services.StorageService.GetAmount("Wood") > 0);
             Assert.Equal(2, services.StorageService.GetAmount("Wood"));
-            Assert.False(new CampsMonitor().IsActive());
-            Assert.False(new NoTreesMarkedMonitor().IsActive());
+            Assert.Empty(GameHost.Alerts);
         }
     }
 }

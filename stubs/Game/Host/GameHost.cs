@@ -75,6 +75,7 @@ namespace Eremite
                 if (!GameController.IsGameActive) continue;
                 Services.ReputationService.ResolveCalculator.Update();
                 Services.ReputationRewardsService.Update();
+                CheckAlerts();
             }
         }
 
