@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using Eremite;
 using Eremite.Buildings;
-using Eremite.Controller.Effects;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -32,6 +31,16 @@ namespace Obmevik.ExpandedPostgame.Tests
         }
 
         internal static string Text(Transform panel, string path) => panel.Find(path).GetComponent<TMP_Text>().text;
+
+        // The postgame's reputation reaches the milestone and the player takes its cornerstone.
+        internal static void TakeCornerstone(int rung)
+        {
+            var milestone = Rules.Milestones(GameIntegration.State.ReputationTarget)[rung];
+            GameHost.Services.ReputationService.AddReputationPoints(milestone.Reputation, Eremite.Model.ReputationChangeSource.Quest, "Orders");
+            Until(() => GameIntegration.State.MilestoneCornerstones.ContainsKey(milestone.Id));
+            var pick = GameHost.Services.StateService.Cornerstones.currentPicks.Single(p => p.id == GameIntegration.State.MilestoneCornerstones[milestone.Id]);
+            GameHost.Services.CornerstonesService.RewardPicked(pick, pick.options[0]);
+        }
 
         internal static void Click(Transform panel) => panel.Find("Tree choice").GetComponent<Button>().onClick.Invoke();
 
@@ -68,16 +77,16 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void AFullCountOfHarvestsFellsTheTreeForTheStatsAndTheCornerstoneTrackers()
         {
             var hut = Built<Camp>(LumberjackHut.Name);
-            var tracker = new NaturalResourceDepletedTracker();
-            new NaturalResourceDepletedHooksMonitor().AddHandle(tracker);
+            // The epic cornerstone pays an amber for each tree cut down.
+            TakeCornerstone(4);
             var services = GameHost.Services;
             // The camp's speed reaches the hut: a cut takes a game second.
             services.StateService.Effects.buildingProductionRate["Woodcutters Camp"] = 9f;
             GameHost.Hire(hut);
             Until(() => services.StorageService.GetAmount("Wood") == 9);
-            Assert.Equal((0, 0), (services.StateService.Stats.resourcesRemoved, tracker.amount));
+            Assert.Equal((0, 0), (services.StateService.Stats.resourcesRemoved, services.StorageService.GetAmount("Amber")));
             Until(() => services.StorageService.GetAmount("Wood") == 10);
-            Assert.Equal((1, 1), (services.StateService.Stats.resourcesRemoved, tracker.amount));
+            Assert.Equal((1, 1), (services.StateService.Stats.resourcesRemoved, services.StorageService.GetAmount("Amber")));
             Assert.Equal(0, GameIntegration.State.LumberjackHarvests[hut.Id + "|Common Tree"]);
         }
 

@@ -1,7 +1,6 @@
 using System.Linq;
 using Eremite;
 using Eremite.Buildings;
-using Eremite.Controller.Effects;
 using Eremite.Services.Monitors;
 using UnityEngine;
 using Xunit;
@@ -48,8 +47,8 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void AFullCountOfVirtualChargesDepletesTheNodeForTheStatsAndTheTrackers()
         {
             var yard = Camp("Materials Yard");
-            var tracker = new DepositDepletedTracker();
-            new DepositDepletedMonitor().AddHandle(tracker);
+            // The legendary cornerstone pays an amber for each deposit used up.
+            TakeCornerstone(5);
             var services = GameHost.Services;
             var stats = services.StateService.Stats;
             // Reed's source camp sets the speed: a harvest a game second. Deposits hold two extra charges.
@@ -57,9 +56,9 @@ namespace Obmevik.ExpandedPostgame.Tests
             services.StateService.Effects.rawDepositsChargesBonus[Eremite.Model.ResourceSize.Large] = 2;
             GameHost.Hire(yard);
             Until(() => services.StorageService.GetAmount("Reed") == 11);
-            Assert.Equal((11, 0, 0), (stats.depositsChargesUsed, stats.depositsRemoved, tracker.amount));
+            Assert.Equal((11, 0, 0), (stats.depositsChargesUsed, stats.depositsRemoved, services.StorageService.GetAmount("Amber")));
             Until(() => services.StorageService.GetAmount("Reed") == 12);
-            Assert.Equal((12, 1, 1), (stats.depositsChargesUsed, stats.depositsRemoved, tracker.amount));
+            Assert.Equal((12, 1, 1), (stats.depositsChargesUsed, stats.depositsRemoved, services.StorageService.GetAmount("Amber")));
             Assert.Equal(1, stats.depositsDepleted["Large Reed Deposit"]);
         }
 

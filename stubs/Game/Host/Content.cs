@@ -102,7 +102,7 @@ namespace Eremite
                 b.mapResources.resourcesRules = content.NaturalResources.Select(t => new ResourceRuleModel { resource = t }).ToArray();
                 b.gladesDeposits = new GladesDepositsModel { levels = new[] { new DepositsLevelModel { chances = content.ResourcesDeposits.Select(d => new DepositChance { amount = 1, deposit = d }).ToArray() } } };
                 var cornerstones = Model<EffectsTableModel>("Cornerstones");
-                cornerstones.effects = new[] { EffectRarity.Rare, EffectRarity.Epic, EffectRarity.Legendary }.Select(r => Effect<EffectModel>(r + " Cornerstone", r)).ToArray();
+                cornerstones.effects = new[] { EffectRarity.Rare, EffectRarity.Epic, EffectRarity.Legendary }.Select(Cornerstone).ToArray();
                 b.seasons.SeasonRewards = new[] { new SeasonRewardModel { effectsTable = cornerstones } };
             });
             var tutorial = Object.Instantiate(forest);
@@ -133,6 +133,25 @@ namespace Eremite
             content.recipes = content.Buildings.SelectMany(Recipes).ToArray();
             content.gatherersHutsRecipes = content.recipes.OfType<GathererHutRecipeModel>().ToArray();
             return content;
+        }
+
+        // The biome's cornerstones: the epic one pays for each tree cut down, the legendary one for each deposit used up.
+        private static EffectModel Cornerstone(EffectRarity rarity)
+        {
+            var name = rarity + " Cornerstone";
+            if (rarity == EffectRarity.Epic)
+            {
+                var trees = Effect<Model.Effects.NaturalResourceDepletedEffectModel>(name, rarity);
+                trees.reward = Ref("Amber", 1);
+                return trees;
+            }
+            if (rarity == EffectRarity.Legendary)
+            {
+                var deposits = Effect<Model.Effects.DepositDepletedEffectModel>(name, rarity);
+                deposits.reward = Ref("Amber", 1);
+                return deposits;
+            }
+            return Effect<EffectModel>(name, rarity);
         }
 
         // A glade event or ruin: a building villagers investigate, not a blueprint.

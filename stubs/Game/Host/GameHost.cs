@@ -100,6 +100,7 @@ namespace Eremite
         {
             appRoots ??= Roots().ToHashSet();
             foreach (var root in Roots().Where(r => !appRoots.Contains(r))) Object.DestroyImmediate(root);
+            if (GameController.Instance != null) Services.EffectsService.RemoveTrackers();
             GameController.Instance = null;
         }
 

@@ -80,7 +80,11 @@ namespace Eremite.Controller.Effects
         public CompositeDisposable handle = new CompositeDisposable();
         public int amount;
 
-        public void Update(ResourceDeposit deposit) => amount++;
+        public void Update(ResourceDeposit deposit)
+        {
+            amount++;
+            if (reward != null) Serviceable.StorageService.Store(reward.ToGood(), StorageOperationType.Base);
+        }
     }
 
     public partial class DepositDepletedMonitor
@@ -96,7 +100,11 @@ namespace Eremite.Controller.Effects
         public CompositeDisposable handle = new CompositeDisposable();
         public int amount;
 
-        public void Update(NaturalResource resource) => amount++;
+        public void Update(NaturalResource resource)
+        {
+            amount++;
+            if (reward != null) Serviceable.StorageService.Store(reward.ToGood(), StorageOperationType.Base);
+        }
     }
 
     public partial class NaturalResourceDepletedHooksMonitor
