@@ -94,11 +94,9 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void CuttingInBatchesLeavesTheWoodInTheHut()
         {
             var hut = Built<Camp>(LumberjackHut.Name);
-            var worker = GameHost.Hire(hut);
-            worker.behaviour = new Eremite.Characters.Behaviours.CutTreesInBatches();
-            Assert.True(worker.behaviour.Start(worker));
-            Until(() => worker.behaviour.IsFinished);
-            Assert.Equal((1, 0), (hut.ProductionStorage.goods["Wood"], GameHost.Services.StorageService.GetAmount("Wood")));
+            GameHost.Hire(hut, "Beaver");
+            Until(() => hut.ProductionStorage.goods.TryGetValue("Wood", out int wood) && wood == 1);
+            Assert.Equal(0, GameHost.Services.StorageService.GetAmount("Wood"));
         }
 
         [Fact]

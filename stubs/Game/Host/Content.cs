@@ -95,6 +95,7 @@ namespace Eremite
             })).ToArray();
             content.Automatons = new[] { Named<AutomatonModel>("Automaton", a => { a.behaviour = ActorTaskType.ExtractResources; a.occupiesWorkplace = true; a.icon = Icon("Icon_Automaton"); a.displayName = Text("Automaton"); }) };
 
+            content.Races = new[] { Named<RaceModel>("Human"), Named<RaceModel>("Beaver", r => r.cutsTreesInBatches = true) };
             content.NaturalResources = new[] { "Common Tree", "Old Tree" }.Select(name => Resource<NaturalResourceModel>(name, "Wood", grade)).ToArray();
             content.ResourcesDeposits = camps.Select(c => Resource<ResourceDepositModel>("Large " + c.good + " Deposit", c.good, grade)).ToArray();
             var forest = Named<BiomeModel>("Forest", b =>

@@ -31,7 +31,7 @@ namespace Eremite.Characters
         {
             if (behaviour == null || behaviour.IsFinished)
             {
-                behaviour = workplace is ProductionBuilding building && building.IsFinished() ? building.CreateWorkBehaviour() : null;
+                behaviour = workplace is ProductionBuilding building && building.IsFinished() ? CreateWorkBehaviour(building) : null;
                 if (behaviour != null && !behaviour.Start(this)) behaviour = null;
             }
             behaviour?.Update();
