@@ -1,7 +1,6 @@
 using System.Linq;
 using Eremite;
 using Eremite.Buildings;
-using Eremite.Services.Monitors;
 using UnityEngine;
 using Xunit;
 using static Obmevik.ExpandedPostgame.Tests.LumberjackTests;
@@ -63,7 +62,7 @@ namespace Obmevik.ExpandedPostgame.Tests
         }
 
         [Fact]
-        public void TheNodeChoiceWrapsAOneNodeCampOnlyShowsTheNoticeAndANodelessBiomeRaisesTheAlert()
+        public void TheNodeChoiceWrapsOffersTheLakeAOneNodeCampOnlyShowsTheNoticeAndANodelessBiomeRaisesTheAlert()
         {
             var yard = Camp("Materials Yard");
             var recipes = Panel(yard);
@@ -71,19 +70,30 @@ namespace Obmevik.ExpandedPostgame.Tests
             Click(recipes);
             Assert.Equal("Large Reed Deposit", Text(recipes, "Tree"));
 
+            // The lodge gathers the biome's lake as the fishing hut's node.
             var lodge = (GathererHut)GameHost.Place(SustainableCamps.Kinds.First(k => k.Title == "Wildlife Lodge").Name, new Vector2Int(30, 4));
+            Until(lodge.IsFinished);
             recipes = Panel(lodge);
-            Assert.Equal("Large Meat Deposit", Text(recipes, "Tree"));
+            Assert.Equal("Fish Lake", Text(recipes, "Tree"));
+            GameHost.Hire(lodge);
+            Until(() => GameHost.Services.StorageService.GetAmount("Fish") == 1);
             Click(recipes);
-            Assert.True(recipes.Find("Single tree notice").gameObject.activeSelf);
-            Assert.False(GameIntegration.State.SustainableNodeChoices.ContainsKey(lodge.Id));
+            Assert.Equal("Large Meat Deposit", Text(recipes, "Tree"));
 
             var biome = GameHost.Services.BiomeService;
+            var lake = biome.Biome.gladesDeposits.levels[0].chances.Where(c => c.deposit is Eremite.Model.LakeModel).ToArray();
+            biome.Biome = Object.Instantiate(biome.Biome);
+            biome.Biome.gladesDeposits = new Eremite.WorldMap.GladesDepositsModel { levels = new[] { new Eremite.WorldMap.DepositsLevelModel { chances = lake } } };
+            Click(Panel(lodge));
+            Assert.True(recipes.Find("Single tree notice").gameObject.activeSelf);
+            Assert.Equal("Large Meat Deposit", GameIntegration.State.SustainableNodeChoices[lodge.Id]);
+
             biome.Biome = Object.Instantiate(biome.Biome);
             biome.Biome.gladesDeposits = new Eremite.WorldMap.GladesDepositsModel();
             Panel(lodge);
             Assert.Equal("No eligible nodes in this biome", Text(recipes, "Tree"));
-            Assert.True(new GathererHutsMonitor().HasNoDeposits(lodge));
+            GameHost.Frame();
+            Assert.Contains("No deposits in range", GameHost.Alerts);
         }
 
         [Fact]

@@ -97,11 +97,12 @@ namespace Eremite
 
             content.Races = new[] { Named<RaceModel>("Human"), Named<RaceModel>("Beaver", r => r.cutsTreesInBatches = true) };
             content.NaturalResources = new[] { "Common Tree", "Old Tree" }.Select(name => Resource<NaturalResourceModel>(name, "Wood", grade)).ToArray();
+            content.Lakes = new[] { Resource<LakeModel>("Fish Lake", "Fish", grade) };
             content.ResourcesDeposits = camps.Select(c => Resource<ResourceDepositModel>("Large " + c.good + " Deposit", c.good, grade)).ToArray();
             var forest = Named<BiomeModel>("Forest", b =>
             {
                 b.mapResources.resourcesRules = content.NaturalResources.Select(t => new ResourceRuleModel { resource = t }).ToArray();
-                b.gladesDeposits = new GladesDepositsModel { levels = new[] { new DepositsLevelModel { chances = content.ResourcesDeposits.Select(d => new DepositChance { amount = 1, deposit = d }).ToArray() } } };
+                b.gladesDeposits = new GladesDepositsModel { levels = new[] { new DepositsLevelModel { chances = content.ResourcesDeposits.Concat<ResourceModel>(content.Lakes).Select(d => new DepositChance { amount = 1, deposit = d }).ToArray() } } };
                 var cornerstones = Model<EffectsTableModel>("Cornerstones");
                 cornerstones.effects = new[] { EffectRarity.Rare, EffectRarity.Epic, EffectRarity.Legendary }.Select(Cornerstone).ToArray();
                 b.seasons.SeasonRewards = new[] { new SeasonRewardModel { effectsTable = cornerstones } };

@@ -15,10 +15,11 @@ namespace Eremite.WorldMap
         public SeasonRewardModel[] SeasonRewards = new SeasonRewardModel[0];
     }
 
+    // A node of the biome's glades: a deposit or a lake.
     public partial class DepositChance
     {
         public int amount;
-        public ResourceDepositModel deposit;
+        public ResourceModel deposit;
     }
 
     public partial class DepositsLevelModel
