@@ -40,6 +40,30 @@ namespace Obmevik.ExpandedPostgame.Tests
             return Object.FindObjectOfType<OrdersHUD>().progress.ToArray();
         }
 
+        // The player opens the trade panel and takes the town's first offer as a route, times over.
+        private static void TakeOffers(int town, int times)
+        {
+            for (var i = 0; i < times; i++)
+            {
+                GameHost.Frame();
+                GameHost.TradePanel.Show();
+                GameHost.TradePanel.transform.Find("Town " + (town + 1)).GetComponentInChildren<Button>().onClick.Invoke();
+            }
+        }
+
+        // The player reveals the map's glades of the level (+20 hostility per danger level each).
+        private static void Reveal(DangerLevel level, int count = 2)
+        {
+            foreach (var glade in GameHost.Services.StateService.World.glades.Where(g => g.dangerLevel == level && !g.wasDiscovered).Take(count)) GameHost.RevealGlade(glade.fields[0]);
+        }
+
+        // Hearths the player builds, each calming 10 hostility once finished.
+        private static void Hearths(params int[] xs)
+        {
+            foreach (var x in xs) GameHost.Place("Hearth", new Vector2Int(x, 30));
+            GameHost.Frame(1, 1f);
+        }
+
         private static bool[] Unlocked(CityOrdersState orders) => orders.Orders.Select(o => o.Unlocked).ToArray();
         private static int Stock(string good) => GameHost.Services.StorageService.GetAmount(good);
         private static void Store(string good, int amount) => GameHost.Services.StorageService.Store(new Good(good, amount), StorageOperationType.SetupGoods);
@@ -148,17 +172,21 @@ namespace Obmevik.ExpandedPostgame.Tests
         [Fact]
         public void FoodStockAndStandingAreReadFromTheGamesState()
         {
-            // Seed 2 offers Standing4 in slot 2 and FoodStock in slot 3.
+            // Seed 2 offers Standing4 in slot 2 and FoodStock in slot 3; the map's towns stand at levels 1 and 4.
             Postgame(2, 960f);
             Pick(2, CityOrder.Standing4);
             Pick(3, CityOrder.FoodStock);
-            var towns = GameHost.Services.StateService.Trade.tradeTowns;
-            towns.Add(new TradeTownState { standingLevel = 5 });
-            towns.Add(new TradeTownState { standingLevel = 3 });
             Store("[Food Processed] Biscuits", 2000);
             Store("Wood", 900);
+            Assert.Equal(new[] { "1/4", "2000/2001" }, Progress());
+            // Two routes at a time to the weakest town, each raising its standing by 25.
+            var towns = GameHost.Services.StateService.Trade.tradeTowns;
+            var weakest = towns.IndexOf(towns.OrderBy(t => t.standingLevel).First());
+            TakeOffers(weakest, 2);
+            GameHost.Frame(1, 60f);
             Assert.Equal(new[] { "3/4", "2000/2001" }, Progress());
-            towns[1].standingLevel = 4;
+            TakeOffers(weakest, 2);
+            GameHost.Frame(1, 60f);
             Store("[Food Processed] Pie", 1);
             Assert.Equal(new[] { "Done", "Done" }, Progress());
         }
@@ -168,17 +196,17 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             Postgame(seconds: 960f);
             Pick(3, CityOrder.Hostility);
-            var hostility = GameHost.Services.HostilityService;
-            // 150 in all: the second level with 50 of its own.
-            hostility.ChangePoints(150);
+            // 100 in all: two forbidden glades and a dangerous one.
+            Reveal(DangerLevel.Forbidden);
+            Reveal(DangerLevel.Dangerous, 1);
             Assert.Equal(new[] { "0/300s" }, Progress(100f));
-            hostility.ChangePoints(-60);
+            Hearths(2);
             Progress(100f);
             Assert.Equal(new[] { "200/300s" }, Progress(100f));
-            // Rising to 100 drops the time held.
-            hostility.ChangePoints(10);
+            // Rising to 100 or more drops the time held.
+            Reveal(DangerLevel.Dangerous, 1);
             Assert.Equal(new[] { "0/300s" }, Progress(10f));
-            hostility.ChangePoints(-10);
+            Hearths(6, 10);
             Progress(150f);
             Assert.Equal(new[] { "Done" }, Progress(150f));
         }

@@ -1,9 +1,7 @@
-using System.Collections.Generic;
+using System.Linq;
 using Eremite;
 using Eremite.Model;
-using Eremite.Model.State;
 using Eremite.Services;
-using UnityEngine;
 using Xunit;
 
 namespace Obmevik.ExpandedPostgame.Tests
@@ -14,17 +12,20 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void RevealedGladesStayCountedAfterReload()
         {
             Host.Start();
-            var glade = new GladeState { model = "Glade", dangerLevel = DangerLevel.Forbidden, fields = new List<Vector2Int> { new(10, 10) } };
-            GameIntegration.G.GladesService.RevealGlade(glade);
+            // The player reveals one of the map's two forbidden glades and investigates its event.
+            var glades = GameIntegration.G.StateService.World.glades;
+            var glade = GameHost.RevealGlade(glades.First(g => g.dangerLevel == DangerLevel.Forbidden).fields[0]);
+            GameIntegration.G.BuildingsService.Relics.Values.Single(r => r.Field == glade.relics[0].field).StartInvestigation();
+            GameHost.Frame(3, 5f);
             GameHost.Win();
             GameHost.Frame();
             GameHost.SaveAndReload();
             GameHost.Frame(4);
-            Assert.Equal(1, OutpostActions.TotalForbidden);
+            Assert.Equal(2, OutpostActions.TotalForbidden);
             Assert.Equal(1, OutpostActions.CompletedForbidden);
             GameIntegration.G.StateService.Stats.gladesDiscovered.Add(new GladeDiscoveryRecord { level = DangerLevel.Dangerous });
             GameHost.Frame(4);
-            Assert.Equal(2, OutpostActions.TotalGlades);
+            Assert.Equal(glades.Count + 1, OutpostActions.TotalGlades);
         }
     }
 }

@@ -61,16 +61,24 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame(3);
         }
 
-        // A glade the player reveals; a glade event in it blocks it until investigated.
-        private static Relic Glade(DangerLevel level, int x, bool withEvent = true)
+        // The player reveals every glade of the map; the glade event in each blocks it until investigated.
+        private static GladeState[] RevealGlades() => Game.StateService.World.glades.Select(g => GameHost.RevealGlade(g.fields[0])).ToArray();
+
+        private static void Investigate(GladeState glade)
         {
-            var field = new Vector2Int(x, 44);
-            var glade = new GladeState { model = level + " Glade", dangerLevel = level, fields = { field } };
-            var relic = withEvent ? (Relic)GameHost.Place(level + " Glade Event", field) : null;
-            if (withEvent) glade.relics.Add(new GladeRelicState { name = relic.ModelName, field = field });
-            Game.StateService.World.glades.Add(glade);
-            Game.GladesService.RevealGlade(glade);
-            return relic;
+            Game.BuildingsService.Relics.Values.Single(r => r.Field == glade.relics[0].field).StartInvestigation();
+            GameHost.Frame(3, 5f);
+        }
+
+        // The player opens the trade panel and takes the town's first offer as a route, times over.
+        private static void TakeOffers(int town, int times)
+        {
+            for (var i = 0; i < times; i++)
+            {
+                GameHost.Frame();
+                GameHost.TradePanel.Show();
+                GameHost.TradePanel.transform.Find("Town " + (town + 1)).GetComponentInChildren<Button>().onClick.Invoke();
+            }
         }
 
         [Fact]
@@ -114,15 +122,13 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void RitesCompleteOnlyWhenTheirConditionHoldsAndPinHostilityToTheCalmedTotal()
         {
             Outpost();
-            var sources = Game.StateService.Hostility.sources;
-            sources["Villagers"] = new HostilitySourceState { points = 180 };
-            sources["Glades"] = new HostilitySourceState { points = 60 };
-            sources["Altar"] = new HostilitySourceState { points = -20 };
-            Game.HostilityService.ChangePoints(220);
-            Glade(DangerLevel.Forbidden, 2, withEvent: false);
-            var second = Glade(DangerLevel.Forbidden, 6);
-            Glade(DangerLevel.Forbidden, 10);
-            var dangerous = Glade(DangerLevel.Dangerous, 14);
+            // Two forbidden and two dangerous glades: 120 hostility; three hearths calm 30 of it.
+            var glades = RevealGlades();
+            var hearths = new[] { 2, 6, 10 }.Select(x => (Hearth)GameHost.Place("Hearth", new Vector2Int(x, 30))).ToArray();
+            GameHost.Frame(12);
+            Assert.Equal(90, Hostility);
+            var forbidden = glades.Where(g => g.dangerLevel == DangerLevel.Forbidden).ToArray();
+            Investigate(forbidden[0]);
             Click(Tab(0));
 
             Click(Tile("Forest stages", 0));
@@ -130,22 +136,20 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.False(claim.interactable);
             Click(claim);
             Assert.Empty(State.Stages);
-            Assert.Equal(220, Hostility);
-            second.Resolve();
+            Assert.Equal(90, Hostility);
+            Investigate(forbidden[1]);
             Click(claim);
             Assert.Equal(new[] { ShieldStage.ForbiddenGlades }, State.Stages);
-            // 240 positive hostility calmed by 1/4 of the rites times 2/4 of the glades, then the -20.
-            Assert.Equal(190, Hostility);
+            // 120 positive hostility calmed by 1/4 of the rites times 2/4 of the glades, then the hearths' -30.
+            Assert.Equal(75, Hostility);
             // A resolved glade event refreshes the calming at once: 3/4 of the glades.
-            dangerous.Resolve();
-            Assert.Equal(175, Hostility);
+            Investigate(glades.First(g => g.dangerLevel == DangerLevel.Dangerous));
+            Assert.Equal(68, Hostility);
             GameHost.HostilityTooltip.Show();
             var row = GameHost.HostilityTooltip.transform.Find("Calming the Forest row");
             Assert.Equal(string.Format("Calming the Forest ({0:P0})", .1875), row.Find("Label").GetComponent<TMP_Text>().text);
-            Assert.Equal("−45", row.Find("Counter").GetComponent<TMP_Text>().text);
+            Assert.Equal("−22", row.Find("Counter").GetComponent<TMP_Text>().text);
 
-            var hearths = new[] { 2, 6, 10 }.Select(x => (Hearth)GameHost.Place("Hearth", new Vector2Int(x, 30))).ToArray();
-            GameHost.Frame(12);
             hearths[0].state.hubIndex = hearths[1].state.hubIndex = GameHost.Settings.hubsTiers.Length - 1;
             GameHost.Frame(3);
             Click(Tile("Forest stages", 1));
@@ -155,7 +159,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame(3);
             Click(Action("Complete stage"));
             Assert.Equal(2, State.Stages.Count);
-            Assert.Equal(130, Hostility);
+            Assert.Equal(45, Hostility);
             Assert.Contains(string.Format("Calmed forest: {0:P0}", .375), Texts);
             Assert.Equal("", Count(Tile("Forest stages", 1)));
         }
@@ -199,12 +203,10 @@ namespace Obmevik.ExpandedPostgame.Tests
         public void ExpeditionsSwapNegativeMysteriesForPositiveOnesAndRepeatWhileSuppliesLast()
         {
             Outpost();
-            foreach (var mystery in new[] { "Heavy Rain", "Thick Fog" })
-            {
-                Game.StateService.SeasonalEffects.effects[mystery] = new SeasonalEffectState { model = mystery, isActive = true };
-                Game.StateService.Conditions.seasonalEffects.Add(new SeasonalEffect(mystery, SeasonalEffectType.Simple));
-                GameHost.Settings.simpleSeasonalEffects.First(e => e.Name == mystery).effect.Apply();
-            }
+            // The map's second negative mystery belongs to the second hostility level: the glades' 120 switch it on.
+            Assert.DoesNotContain("Thick Fog Effect", Game.StateService.Effects.activeEffects);
+            RevealGlades();
+            Assert.Contains("Thick Fog Effect", Game.StateService.Effects.activeEffects);
             State.DebugExpeditionsUnlocked = true;
             Supplies(2);
             Game.StorageService.goods[GameIntegration.Good("Blight Fuel").Name] = 0;
@@ -233,9 +235,11 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame(3, 100f);
             Assert.Equal(2, State.ExpeditionsCompleted);
             Assert.Equal(new[] { "Heavy Rain", "Thick Fog" }, State.RemovedMysteries.OrderBy(m => m));
-            Assert.Equal(new[] { "Clear Skies", "Warm Winds" }, Game.StateService.SeasonalEffects.effects.Keys.OrderBy(m => m));
-            Assert.Equal(new[] { "Clear Skies", "Warm Winds" }, Game.StateService.Conditions.seasonalEffects.Select(e => e.name).OrderBy(m => m));
-            Assert.DoesNotContain("Heavy Rain Effect", Game.StateService.Effects.activeEffects);
+            var positives = new[] { "Clear Skies", "Gentle Breeze", "Warm Winds" };
+            Assert.Equal(positives, Game.StateService.SeasonalEffects.effects.Keys.OrderBy(m => m));
+            Assert.Equal(positives, Game.StateService.Conditions.seasonalEffects.Select(e => e.name).OrderBy(m => m));
+            // The added mysteries apply at once, the removed ones no longer.
+            Assert.Equal(positives.Select(m => m + " Effect"), Game.StateService.Effects.activeEffects.Where(e => e.EndsWith(" Effect")).OrderBy(e => e));
             Assert.False(State.ExpeditionRunning || State.AutoRepeatExpeditions);
             Assert.Contains("Completed", Texts);
         }
@@ -346,29 +350,31 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             Outpost();
             Store("Amber", 2000);
-            Game.StateService.Effects.tradeRoutes = 2;
-            var top = new TradeTownState { standingLevel = 3, isMaxStanding = true };
-            var low = new TradeTownState { standingLevel = 1, valueForLevelUp = 20 };
-            foreach (var town in new[] { top, low })
-            {
-                Game.StateService.Trade.tradeTowns.Add(town);
-                new TradeRoutesGenerator().GenerateMissingOffersFor(town);
-            }
+            var trade = Game.StateService.Trade;
+            var top = trade.tradeTowns.OrderBy(t => t.standingLevel).Last();
+            var row = trade.tradeTowns.IndexOf(top);
+            // Two routes at once, four once bought twice (a third purchase is refused).
+            TakeOffers(row, 3);
+            Assert.Equal(2, trade.routes.Count);
             Click(Tab(3));
             for (var i = 0; i < 3; i++) Click(Tile("Trade upgrades", 0));
-            Assert.Equal(4, Game.EffectsService.GetTradeRoutesAmount());
             Assert.Equal("", Count(Tile("Trade upgrades", 0)));
+            TakeOffers(row, 3);
+            Assert.Equal(4, trade.routes.Count);
             for (var i = 0; i < 2; i++) Click(Tile("Trade upgrades", 2));
-            Assert.All(new[] { top, low }, town => Assert.Equal(3, town.offers.Count));
+            Assert.All(trade.tradeTowns, town => Assert.Equal(3, town.offers.Count));
 
+            // The routes arrive: the town reaches the top standing, which a purchase extends.
+            GameHost.Frame(1, 60f);
+            Assert.True(top.isMaxStanding);
             Click(Tile("Trade upgrades", 1));
             Assert.False(top.isMaxStanding);
-            Game.TradeRoutesService.AddStanding(top, top.valueForLevelUp);
-            Assert.Equal(4, top.standingLevel);
-            Assert.Equal("Citadel Partner", Game.TradeRoutesService.GetStandingLabelFor(top));
+            TakeOffers(row, 2);
+            GameHost.Frame(1, 60f);
+            GameHost.TradePanel.Show();
+            Assert.Equal("Citadel Partner", GameHost.TradePanel.transform.Find("Town " + (row + 1) + "/Standing").GetComponent<TMP_Text>().text);
             for (var i = 0; i < 3; i++) Click(Tile("Trade upgrades", 1));
             Assert.False(top.isMaxStanding);
-            Assert.Equal(7, Game.TradeRoutesService.Config.standingLevels.Length);
             Assert.Equal(2000 - 400 - 100 - 600, Stock("Amber"));
         }
 

@@ -41,9 +41,10 @@ namespace Eremite.Services
             return State.rawDepositsChargesBonus.TryGetValue(size, out var bonus) ? bonus : 0;
         }
 
+        // The routes the trade config allows at once, and those effects added.
         public int GetTradeRoutesAmount()
         {
-            return State.tradeRoutes;
+            return Settings.tradeRoutesConfig.routesAmount + State.tradeRoutes;
         }
 
         public void GrantWildcardPick(int amount)

@@ -164,8 +164,10 @@ namespace Eremite.Services
     {
         public ReactiveProperty<int> Points = new ReactiveProperty<int>();
         public ReactiveProperty<int> Level = new ReactiveProperty<int>();
+        public const string GladesSource = "Glades", HearthsSource = "Hearths";
         public List<EffectModel> activeEffects = new List<EffectModel>();
         List<EffectModel>[] effectsCache;
+        List<SeasonalEffectState>[] mysteriesCache;
 
         public void ChangePoints(int amount)
         {
@@ -190,11 +192,48 @@ namespace Eremite.Services
             }
         }
 
-        private void CacheAllEffects()
+        // A source of the settlement's hostility changes by the amount; the points follow to the sources' sum (never below 0).
+        public void AddSourcePoints(string source, int amount)
         {
-            effectsCache = BiomeService.Hostility.levels.Select(l => l.effects.ToList()).ToArray();
+            var sources = StateService.Hostility.sources;
+            if (!sources.TryGetValue(source, out var state))
+            {
+                sources[source] = state = new HostilitySourceState();
+            }
+            state.points += amount;
+            int total = Points.Value;
+            for (int i = 0; i < Level.Value; i++)
+            {
+                total += BiomeService.Hostility.levels[i].pointsToLeave;
+            }
+            ChangePoints(Math.Max(0, sources.Values.Sum(s => s.points)) - total);
         }
 
+        // At the settlement's start: the levels' effects and mysteries of the current level switched on.
+        public void SetUpEffects()
+        {
+            CacheAllEffects();
+            RecalculateEffectsFor(Level.Value);
+        }
+
+        // Each level's own effects and the settlement's mysteries that belong to it: the positive ones to the first
+        // level, the negative ones one level each, in the order the conditions list them.
+        private void CacheAllEffects()
+        {
+            var levels = BiomeService.Hostility.levels;
+            effectsCache = levels.Select(l => l.effects.ToList()).ToArray();
+            mysteriesCache = levels.Select(_ => new List<SeasonalEffectState>()).ToArray();
+            int negatives = 0;
+            foreach (var mystery in StateService.Conditions.seasonalEffects)
+            {
+                if (StateService.SeasonalEffects.effects.TryGetValue(mystery.name, out var state))
+                {
+                    mysteriesCache[state.isPositive ? 0 : Math.Min(negatives++, levels.Length - 1)].Add(state);
+                }
+            }
+        }
+
+        // The effects of the levels reached; their mysteries switched on, those of higher levels off.
         private void RecalculateEffectsFor(int level)
         {
             if (effectsCache == null)
@@ -202,11 +241,36 @@ namespace Eremite.Services
                 CacheAllEffects();
             }
             activeEffects = effectsCache.Take(level + 1).SelectMany(e => e).ToList();
+            for (int i = 0; i < mysteriesCache.Length; i++)
+            {
+                foreach (var mystery in mysteriesCache[i])
+                {
+                    GameServices.SeasonEffectsService.Switch(mystery, i <= level);
+                }
+            }
         }
     }
 
     public partial class SeasonEffectsService : Serviceable
     {
+        // A mystery switched on applies its effect; switched off, the effect is removed.
+        public void Switch(SeasonalEffectState effect, bool active)
+        {
+            if (effect.isActive == active)
+            {
+                return;
+            }
+            if (active)
+            {
+                Settings.simpleSeasonalEffects.First(e => e.Name == effect.model).effect.Apply();
+                effect.isActive = true;
+            }
+            else
+            {
+                Deactivate(effect);
+            }
+        }
+
         private void Deactivate(SeasonalEffectState effect)
         {
             Settings.simpleSeasonalEffects.First(e => e.Name == effect.model).effect.Remove();

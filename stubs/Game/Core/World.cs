@@ -66,6 +66,8 @@ namespace Eremite.Services
         {
             glade.wasDiscovered = true;
             StateService.Stats.gladesDiscovered.Add(new GladeDiscoveryRecord { level = glade.dangerLevel });
+            // The forest grows hostile: 20 points for each danger level of the glade.
+            GameServices.HostilityService.AddSourcePoints(HostilityService.GladesSource, 20 * (int)glade.dangerLevel);
         }
     }
 

@@ -116,14 +116,14 @@ namespace Eremite
                 Relic("Dangerous Glade Event", DangerLevel.Dangerous, sound), Relic("Forbidden Glade Event", DangerLevel.Forbidden, sound), Relic("Ruins", DangerLevel.None, null)
             };
             Building<BuildingModel, Hearth>("Hearth", category).canBePicked = false;
-            content.simpleSeasonalEffects = new[] { ("Clear Skies", true), ("Heavy Rain", false), ("Warm Winds", true), ("Thick Fog", false) }.Select(e => Named<SimpleSeasonalEffectModel>(e.Item1, s =>
+            content.simpleSeasonalEffects = new[] { ("Clear Skies", true), ("Heavy Rain", false), ("Warm Winds", true), ("Thick Fog", false), ("Gentle Breeze", true) }.Select(e => Named<SimpleSeasonalEffectModel>(e.Item1, s =>
                 { s.displayName = Text(s.name); s.isPositive = e.Item2; s.isInCustomMode = true; s.effect = Effect<EffectModel>(s.name + " Effect"); })).ToArray();
             content.traders = new[] { Named<TraderModel>("Trader", t => t.merchandise = new[] { new TraderMerch { Chance = 1, reward = Effect<EffectModel>("Trader Perk", EffectRarity.Uncommon) } }) };
             content.altarEffects = new[] { Named<AltarEffectModel>("Altar Effect", a => a.upgradedEffect = Effect<EffectModel>("Stormforged Perk", EffectRarity.Legendary)) };
             content.hubsTiers = new[] { 1, 2 }.Select(tier => new HubTierModel { effect = Effect<EffectModel>("Hearth Tier " + tier) }).ToArray();
             content.ordersTiers = new[] { Model<OrderTierModel>("Order Tier 1") };
-            content.tradeRoutesConfig = Named<TradeRoutesConfig>("Trade Routes", t => { t.offersAmount = 2;
-                t.standingLevels = new[] { 10, 20, 30, 0 }.Select((value, level) => new TradeStandingLevel { valueToAdvance = value, label = "Standing " + level }).ToArray(); });
+            content.tradeRoutesConfig = Named<TradeRoutesConfig>("Trade Routes", t => { t.offersAmount = 2; t.routesAmount = 2; t.routeTime = 60; t.standingPerRoute = 25;
+                t.standingLevels = new[] { 10, 20, 30, 40, 50, 0 }.Select((value, level) => new TradeStandingLevel { valueToAdvance = value, label = "Standing " + level }).ToArray(); });
             Effect<GoodsEffectModel>("Goods Reward").label = Model<LabelModel>("Goods");
             Effect<ReputationEffectModel>("Order Reputation").amount = 1;
             PrestigeModifiers = Enumerable.Range(1, 20).Select(level => Effect<EffectModel>("Prestige Modifier " + level)).ToArray();
@@ -143,6 +143,7 @@ namespace Eremite
             relic.isGladeEvent = level != DangerLevel.None;
             relic.dangerLevel = level;
             relic.resolvedSound = sound;
+            relic.investigationTime = 10;
             return relic;
         }
 

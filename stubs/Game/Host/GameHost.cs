@@ -55,6 +55,7 @@ namespace Eremite
             services.ReputationService.ReputationToWin = ReputationToWin;
             ModdedSaveManager.BeginSettlement();
             foreach (var modifier in biome.Difficulty.modifiers.Take(prestige)) modifier.Apply();
+            GenerateMap(services, seed);
             services.StateService.Conditions.rewards = Settings.metaCurrencies.Select(c => new MetaCurrency(c.Name, 40)).ToList();
             // The settlement's scene: normal speed, its HUD.
             Time.timeScale = 1f;
@@ -75,6 +76,7 @@ namespace Eremite
                 if (!GameController.IsGameActive) continue;
                 Services.ReputationService.ResolveCalculator.Update();
                 Services.ReputationRewardsService.Update();
+                Services.TradeRoutesService.Update();
             }
         }
 

@@ -50,6 +50,7 @@ namespace Eremite
             Wire(preview, "descText", Label("Description", preview.transform, ""));
             Wire(preview, "specializationText", Label("Specialization", preview.transform, ""));
             Wire(wiki, "simplePreview", preview);
+            CreateTradePanel(canvas);
             return canvas;
         }
 

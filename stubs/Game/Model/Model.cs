@@ -96,6 +96,7 @@ namespace Eremite.Model
         public bool isGladeEvent;
         public DangerLevel dangerLevel;
         public Eremite.Model.Sound.SoundRef resolvedSound;
+        public float investigationTime;
     }
 
     public partial class ResourceModel : ScriptableObject

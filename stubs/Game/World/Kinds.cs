@@ -40,6 +40,8 @@ namespace Eremite.Buildings
     public partial class RelicState : BuildingState
     {
         public bool investigationFinished;
+        public bool investigationStarted;
+        public float investigationProgress;
     }
 
     // A glade event or ruin that villagers investigate.
@@ -56,6 +58,17 @@ namespace Eremite.Buildings
         {
             this.state = state;
             SetUpBase(state);
+        }
+
+        // The player sends villagers to investigate; they resolve it once the model's time has passed.
+        public void StartInvestigation() => state.investigationStarted = true;
+
+        protected override void Update()
+        {
+            base.Update();
+            if (!state.investigationStarted || state.investigationFinished) return;
+            state.investigationProgress += Serviceable.GameServices.GameTimeService.DeltaTime;
+            if (state.investigationProgress >= Serviceable.Settings.GetRelic(ModelName).investigationTime) Resolve();
         }
 
         public void Resolve()
@@ -79,6 +92,9 @@ namespace Eremite.Buildings
 
         protected override BuildingState CreateState() => new HearthState();
         protected override void SetUpState(BuildingState state) => SetUp((HearthState)state);
+
+        // A burning hearth calms the forest by 10 hostility.
+        public override void OnFinished() => Serviceable.GameServices.HostilityService.AddSourcePoints(HostilityService.HearthsSource, -10);
 
         public void SetUp(HearthState state)
         {
