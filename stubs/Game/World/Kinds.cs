@@ -66,7 +66,7 @@ namespace Eremite.Buildings
         protected override void Update()
         {
             base.Update();
-            if (!state.investigationStarted || state.investigationFinished) return;
+            if (state == null || !state.investigationStarted || state.investigationFinished) return;
             state.investigationProgress += Serviceable.GameServices.GameTimeService.DeltaTime;
             if (state.investigationProgress >= Serviceable.Settings.GetRelic(ModelName).investigationTime) Resolve();
         }
