@@ -20,6 +20,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Host.Start();
             GameHost.Win();
             GameHost.Frame();
+            GameHost.PlaceOre(new Vector2Int(40, 40), 5);
             var mine = (Mine)GameHost.Place(DeepMine.Name, new Vector2Int(30, 10));
             GameHost.Hire(mine);
             GameHost.Frame(11);
@@ -32,15 +33,12 @@ namespace Obmevik.ExpandedPostgame.Tests
             var mine = Postgame();
             Assert.True(mine.IsFinished());
             Assert.False(new MinesMonitor().IsActive());
-            GameHost.PlaceOre(new Vector2Int(40, 40), 5);
-            var overlay = new GameObject("Mine Plan").AddComponent<MinePlanOverlay>();
-            overlay.Show(mine, new[] { new Eremite.View.Field { position = new Vector2Int(40, 40) } });
-            Assert.Empty(overlay.highlighted);
+            Assert.Empty(GameHost.MinePlanOverlay.highlighted);
 
             GameHost.Frame(101);
             Assert.Equal(new[] { "Coal" }, mine.ProductionStorage.goods.Keys);
             var panel = GameHost.MinePanel();
-            panel.Show(mine);
+            GameHost.Select(mine);
             var swap = panel.GetComponentsInChildren<Button>(true).First(b => b.name == "Deep Mine Resource" && b.gameObject.activeInHierarchy);
             swap.onClick.Invoke();
             GameHost.Frame(101);

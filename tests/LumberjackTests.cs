@@ -46,7 +46,8 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal("Decorative Common Tree", grove.GetChild(0).name);
 
             var panel = GameHost.CampPanel();
-            panel.Show(hut);
+            GameHost.Select(hut);
+            Assert.Null(GameHost.CampView.areaShownFor);
             var recipes = panel.transform.Find("Content/Lumberjack Recipes");
             Assert.False(panel.transform.Find("Content/RecipesPanel").gameObject.activeSelf);
             Assert.Equal(new[] { "Cut Tree", "00:10", "Common Tree", "1" },
@@ -121,7 +122,7 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var hut = Built<Camp>(LumberjackHut.Name);
             var panel = GameHost.CampPanel();
-            panel.Show(hut);
+            GameHost.Select(hut);
             var recipes = panel.transform.Find("Content/Lumberjack Recipes");
             Click(recipes);
             Click(recipes);
@@ -150,7 +151,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             services.StateService.Effects.buildingProductionBonus["Woodcutters Camp"] = 1f;
             services.StateService.Effects.buildingProductionRate["Woodcutters Camp"] = 1f;
             var panel = GameHost.CampPanel();
-            panel.Show(hut);
+            GameHost.Select(hut);
             Assert.Equal("00:05", Text(panel.transform, "Content/Lumberjack Recipes/Time"));
             services.EffectsService.GrantBuildingStorageCapacity("Woodcutters Camp", 5);
             Assert.Equal(hut.model.storageCapacity + 5, hut.ProductionStorage.capacity);

@@ -16,7 +16,7 @@ namespace Obmevik.ExpandedPostgame.Tests
         private static Transform Panel(GathererHut camp)
         {
             var panel = GameHost.GathererHutPanel();
-            panel.Show(camp);
+            GameHost.Select(camp);
             Assert.False(panel.transform.Find("Content/RecipesPanel").gameObject.activeSelf);
             return panel.transform.Find("Content/Sustainable Recipes");
         }
@@ -113,16 +113,13 @@ namespace Obmevik.ExpandedPostgame.Tests
             Until(() => services.StorageService.GetAmount("Herbs") > 0);
             Assert.Equal(2, services.StorageService.GetAmount("Herbs"));
 
-            var view = new GameObject("Camp view").AddComponent<GathererHutView>();
-            view.RequestArea(garden);
-            view.RequestHighlight(garden);
-            Assert.Null(view.areaRequestedFor ?? view.highlighted);
-            var overlay = new GameObject("Plan overlay").AddComponent<Eremite.View.HUD.GathererHutPlanOverlay>();
-            overlay.gameObject.SetActive(false);
-            overlay.Show(garden);
-            Assert.False(overlay.gameObject.activeSelf);
-            var tooltip = new GameObject("Deposit tooltip").AddComponent<Eremite.MapObjects.Tooltips.ResourceDepositTooltip>();
-            Assert.Equal("Forager's Camp", tooltip.CreateSourcesText(GameHost.Settings.ResourcesDeposits.First(d => d.Name == "Large Berries Deposit")));
+            Assert.Null(GameHost.GathererHutView.areaRequestedFor ?? GameHost.GathererHutView.highlighted);
+            // Planning a second garden beside a deposit marks none; the deposit's sources leave the camps out.
+            var deposit = GameHost.PlaceDeposit("Large Berries Deposit", new Vector2Int(2, 12));
+            GameHost.Place(garden.ModelName, new Vector2Int(12, 12));
+            Assert.Empty(GameHost.GathererHutPlanOverlay.highlighted);
+            GameHost.Select(deposit);
+            Assert.Equal("Forager's Camp", Text(GameHost.DepositTooltip.transform, "Sources"));
         }
     }
 }

@@ -53,6 +53,17 @@ namespace Eremite
             if (panel != null) return panel;
             panel = Panel<CampPanel>(out var recipes);
             Set(panel, "noneButton", UIRect("None", recipes).gameObject.AddComponent<ToggleButton>());
+            var slots = Enumerable.Range(0, 3).Select(i =>
+            {
+                var slot = UIRect("Recipe slot", recipes).gameObject.AddComponent<CampRecipeSlot>();
+                var checkmark = new GameObject("Checkmark");
+                checkmark.transform.SetParent(slot.transform, false);
+                UIRect("Toggle", slot.transform).gameObject.AddComponent<UnityEngine.UI.Button>().onClick.AddListener(slot.OnToggleClicked);
+                SetBase(slot, "nameText", Label("Name", slot.transform));
+                SetBase(slot, "toggleCheckmark", checkmark);
+                return slot;
+            }).ToList();
+            Set(panel, "recipeSlots", slots);
             return panel;
         }
 
@@ -72,6 +83,7 @@ namespace Eremite
                 return slot;
             }).ToList();
             Set(panel, "recipeSlots", slots);
+            Set(panel, "storageText", Label("Storage", UIRect("StoragePanel", panel.transform.Find("Content"))));
             return panel;
         }
 

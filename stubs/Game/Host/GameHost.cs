@@ -62,6 +62,7 @@ namespace Eremite
             foreach (var panel in Object.FindObjectsOfType<GameProgressionPanel>(true)) panel.CacheState();
             CreateOrdersViews();
             CreateBuildingViews();
+            CreateMapViews();
             services.Loaded = true;
             return services;
         }
@@ -107,8 +108,10 @@ namespace Eremite
         {
             var building = new BuildingCreator().CreateBuilding(Settings.GetBuilding(model), rotation);
             building.SetPosition(field.ToWorld());
+            ShowPlanOverlays(building);
             if (building.CanBePlaced()) building.ManualPlacingFinished();
             else { Object.DestroyImmediate(building.gameObject); building = null; }
+            HidePlanOverlays();
             return building;
         }
 

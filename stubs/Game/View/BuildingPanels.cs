@@ -1,5 +1,6 @@
 // Stand-in for the game: building panels and their slots.
 using System.Collections.Generic;
+using System.Linq;
 using Eremite.Buildings;
 using Eremite.Model;
 using Eremite.View.HUD;
@@ -56,10 +57,16 @@ namespace Eremite.Buildings.UI
     {
         private Camp camp;
         private ToggleButton noneButton;
+        private List<CampRecipeSlot> recipeSlots = new List<CampRecipeSlot>();
 
         public void Show(Camp camp)
         {
             this.camp = camp;
+            for (int i = 0; i < recipeSlots.Count; i++)
+            {
+                if (i < camp.state.recipes.Count) recipeSlots[i].SetUp(camp, camp.state.recipes[i]);
+                else recipeSlots[i].gameObject.SetActive(false);
+            }
             gameObject.SetActive(true);
         }
 
@@ -74,12 +81,20 @@ namespace Eremite.Buildings.UI
     {
         private GathererHut hut;
         private List<GathererHutRecipeSlot> recipeSlots = new List<GathererHutRecipeSlot>();
+        private TMP_Text storageText;
 
         public void Show(GathererHut gathererHut)
         {
             hut = gathererHut;
             SetUpRecipes();
+            SetUpStorage();
             gameObject.SetActive(true);
+        }
+
+        // The goods the hut keeps, each with the amount it holds.
+        private void SetUpStorage()
+        {
+            storageText.text = string.Join(", ", hut.GetPossibleProducts().Select(g => g + " " + hut.ProductionStorage.goods.GetValueOrDefault(g)));
         }
 
         private void SetUpRecipes()
@@ -136,6 +151,21 @@ namespace Eremite.Buildings.UI
         public void SetUp(GathererHut hut, RecipeState recipe)
         {
             Show(hut, recipe, hut.GetRecipeModel(recipe).refGood);
+        }
+    }
+
+    // A camp's recipe with its on/off toggle.
+    public partial class CampRecipeSlot : BaseRecipeSlot
+    {
+        public void SetUp(Camp camp, RecipeState recipe)
+        {
+            Show(camp, recipe, camp.GetRecipeModel(recipe).refGood);
+        }
+
+        public void OnToggleClicked()
+        {
+            ((Camp)building).SwitchProductionOf(recipe);
+            Show(building, recipe, ((Camp)building).GetRecipeModel(recipe).refGood);
         }
     }
 

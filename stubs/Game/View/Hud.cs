@@ -23,19 +23,28 @@ namespace Eremite.View.HUD
         }
     }
 
+    // Marks the deposits that the hut being planned would gather from.
     public partial class GathererHutPlanOverlay : MonoBehaviour
     {
         private GathererHut hut;
+        public List<Eremite.MapObjects.ResourceDeposit> highlighted = new List<Eremite.MapObjects.ResourceDeposit>();
 
         public void Show(GathererHut hut)
         {
             this.hut = hut;
+            highlighted.Clear();
             Highlight();
         }
 
         public void Highlight()
         {
             gameObject.SetActive(true);
+            highlighted = hut.model.recipes.Select(r => hut.FindDeposit(r.GetProducedGood())).Where(d => d != null).ToList();
+        }
+
+        public void Hide()
+        {
+            gameObject.SetActive(false);
         }
     }
 
@@ -49,11 +58,17 @@ namespace Eremite.View.HUD
         {
             this.mine = mine;
             highlighted = fields.Where(IsCorrectFreeOre).ToList();
+            gameObject.SetActive(true);
         }
 
         private bool IsCorrectFreeOre(Field field)
         {
             return Serviceable.OreService.HasOre(field.position);
+        }
+
+        public void Hide()
+        {
+            gameObject.SetActive(false);
         }
     }
 
