@@ -63,7 +63,7 @@ namespace Eremite.View.HUD
 
         private bool IsCorrectFreeOre(Field field)
         {
-            return Serviceable.OreService.HasOre(field.position);
+            return Serviceable.OreService.HasOre(field.position) && Serviceable.MapService.IsFieldEmpty(field.position);
         }
 
         public void Hide()
