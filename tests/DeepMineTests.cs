@@ -38,7 +38,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Empty(overlay.highlighted);
 
             GameHost.Frame(101);
-            Assert.Equal(new[] { "Coal" }, mine.ProductionStorage.goods.Keys);
+            Assert.Equal(new[] { "Coal", "Oil" }, mine.ProductionStorage.goods.Keys);
             var panel = GameHost.MinePanel();
             panel.Show(mine);
             var swap = panel.GetComponentsInChildren<Button>(true).First(b => b.name == "Deep Mine Resource" && b.gameObject.activeInHierarchy);
@@ -46,7 +46,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame(101);
             Assert.Equal(1, mine.ProductionStorage.goods["Coal"]);
             Assert.Equal(1, mine.ProductionStorage.goods["Stone"]);
-            Assert.Equal(new[] { "Coal", "Stone" }, mine.GetPossibleProducts());
+            Assert.Equal(new[] { "Coal", "Oil", "Stone" }, mine.GetPossibleProducts());
             swap.onClick.Invoke();
             Assert.True(mine.state.recipes[0].active);
             Assert.False(mine.state.recipes[1].active);

@@ -112,6 +112,12 @@ namespace Eremite.Services
             }
         }
 
+        // A new worker gets the perks of its workplace.
+        public void ApplyPerksTo(Villager villager)
+        {
+            villager.perks.AddRange(GetPerksFor(villager.GetWorkplace().ModelName));
+        }
+
         Villager[] WorkersOf(BuildingModel building)
         {
             return GameServices.VillagersService.Villagers.Values.Where(v => v.HasWorkplace() && v.GetWorkplace().ModelName == building.Name).ToArray();

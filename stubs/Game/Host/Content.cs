@@ -97,6 +97,7 @@ namespace Eremite
 
             content.NaturalResources = new[] { "Common Tree", "Old Tree" }.Select(name => Resource<NaturalResourceModel>(name, "Wood", grade)).ToArray();
             content.ResourcesDeposits = camps.Select(c => Resource<ResourceDepositModel>("Large " + c.good + " Deposit", c.good, grade)).ToArray();
+            AddProductionEffects();
             var forest = Named<BiomeModel>("Forest", b =>
             {
                 b.mapResources.resourcesRules = content.NaturalResources.Select(t => new ResourceRuleModel { resource = t }).ToArray();

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Eremite.Buildings;
+using Eremite.Characters.Villagers;
 using Eremite.Services;
 using UnityEngine;
 
@@ -95,8 +96,19 @@ namespace Eremite.Model
         public string GetDescription(Building building) => formatDescription ? GetFormatedDescription(building) : Description;
         protected virtual string GetFormatedDescription(Building building) => Description;
 
-        public void Apply(Building building) => OnApply(building);
-        public void Remove(Building building) => OnRemove(building);
+        // The building keeps the perks applied to it.
+        public void Apply(Building building)
+        {
+            building.BuildingState.perks.Add(Name);
+            OnApply(building);
+        }
+
+        public void Remove(Building building)
+        {
+            building.BuildingState.perks.Remove(Name);
+            OnRemove(building);
+        }
+
         protected virtual void OnApply(Building building) { }
         protected virtual void OnRemove(Building building) { }
 
@@ -183,6 +195,46 @@ namespace Eremite.Model.Effects
 
         Building[] FinishedBuildings() => Serviceable.BuildingsService.Buildings.Values
             .Where(b => b.ModelName == building.Name && b.IsFinished()).ToArray();
+    }
+
+    // Raises a building model's yield, speed and extra products' yield (fractions) and its storage.
+    public partial class BuildingBonusEffectModel : EffectModel
+    {
+        public BuildingModel building;
+        public float yield;
+        public float speed;
+        public float extraYield;
+        public int storage;
+
+        protected override void OnApply(EffectContextType contextType, string contextModel, int contextId) => Change(1);
+        protected override void OnRemove(EffectContextType contextType, string contextModel, int contextId) => Change(-1);
+
+        void Change(int sign)
+        {
+            EffectsState state = Serviceable.StateService.Effects;
+            Add(state.buildingProductionBonus, sign * yield);
+            Add(state.buildingProductionRate, sign * speed);
+            Add(state.buildingPercentageExtraProductionBonus, sign * extraYield);
+            if (storage != 0) Serviceable.EffectsService.GrantBuildingStorageCapacity(building.Name, sign * storage);
+        }
+
+        void Add(Dictionary<string, float> bonuses, float amount)
+        {
+            if (amount != 0) bonuses[building.Name] = (bonuses.TryGetValue(building.Name, out float bonus) ? bonus : 0) + amount;
+        }
+    }
+
+    // Gives the workers of every building of a model a perk, those hired later too.
+    public partial class WorkplacePerkEffectModel : EffectModel
+    {
+        public BuildingModel building;
+        public VillagerPerkModel perk;
+
+        protected override void OnApply(EffectContextType contextType, string contextModel, int contextId) =>
+            Serviceable.GameServices.WorkplacesService.AddPerk(building, perk);
+
+        protected override void OnRemove(EffectContextType contextType, string contextModel, int contextId) =>
+            Serviceable.GameServices.WorkplacesService.RemovePerk(building, perk);
     }
 
     public partial class SpawnFertileSoilOnEffectModel : BaseSpawnOnEffectModel

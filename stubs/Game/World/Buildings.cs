@@ -99,6 +99,7 @@ namespace Eremite.Buildings
         public float constructionProgress;
         public bool finished;
         public bool isSleeping;
+        public List<string> perks = new List<string>();
     }
 
     public abstract partial class Building : MonoBehaviour
@@ -161,6 +162,8 @@ namespace Eremite.Buildings
         public void FinishConstruction()
         {
             BuildingState.finished = true;
+            // Perks granted to the model reach the buildings finished later.
+            foreach (var perk in Serviceable.EffectsService.GetPerksFor(model)) ((BuildingPerkModel)Serviceable.Settings.GetEffect(perk)).Apply(this);
             OnFinished();
         }
 

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Eremite.Characters;
 using Eremite.Characters.Behaviours;
+using Eremite.Characters.Villagers;
 using Eremite.MapObjects;
 using Eremite.Model;
 using Eremite.Services;
@@ -154,6 +155,7 @@ namespace Eremite.Buildings
         {
             ProductionState.workers[Array.IndexOf(ProductionState.workers, 0)] = actor.Id;
             actor.SetWorkplace(this);
+            if (actor is Villager villager) Serviceable.GameServices.WorkplacesService.ApplyPerksTo(villager);
         }
 
         public int GetIndexOf(Actor actor) => Array.IndexOf(ProductionState.workers, actor.Id);
@@ -161,13 +163,14 @@ namespace Eremite.Buildings
         protected bool InRange(Vector2Int field, float distance) =>
             (field.x - Field.x) * (field.x - Field.x) + (field.y - Field.y) * (field.y - Field.y) <= distance * distance;
 
-        protected void StoreExtra(IEnumerable<GoodRefChance> extraProduction)
+        // Extra products come with the extra production bonus.
+        protected void StoreExtra(IEnumerable<GoodRefChance> extraProduction, RecipeModel recipe)
         {
             foreach (var extra in extraProduction)
-                if (random.NextDouble() < extra.chance) ProductionStorage.Store(extra.ToGood());
+                if (random.NextDouble() < extra.chance) ProductionStorage.Store(Result(extra.ToGood(), recipe, true));
         }
 
-        protected Good Result(Good good, RecipeModel recipe) => Serviceable.GameServices.ProductionCalculator.GetResult(this, good, recipe, false);
+        protected Good Result(Good good, RecipeModel recipe, bool extra = false) => Serviceable.GameServices.ProductionCalculator.GetResult(this, good, recipe, extra);
 
         protected float ProductionTime(RecipeModel recipe) => Serviceable.EffectsService.GetBuildingProductionTime(this, recipe, recipe.productionTime);
     }
@@ -230,7 +233,7 @@ namespace Eremite.Buildings
         public void GatheringCompleted(CampProductionState production)
         {
             state.production.Remove(production);
-            StoreExtra(Serviceable.Settings.GetNaturalResource(production.resourceModel).extraProduction);
+            StoreExtra(Serviceable.Settings.GetNaturalResource(production.resourceModel).extraProduction, model.recipes.First(r => r.Name == production.recipe));
             var tree = UnityEngine.Object.FindObjectsOfType<NaturalResource>().FirstOrDefault(t => t.field == production.resource && t.charges > 0);
             if (tree != null) tree.Cut();
         }
@@ -347,7 +350,7 @@ namespace Eremite.Buildings
         public void GatheringCompleted(CampProductionState production)
         {
             state.production.Remove(production);
-            StoreExtra(GetDepositModel(production).extraProduction);
+            StoreExtra(GetDepositModel(production).extraProduction, model.recipes.First(r => r.Name == production.recipe));
             var deposit = UnityEngine.Object.FindObjectsOfType<ResourceDeposit>().FirstOrDefault(d => d.field == production.resource && d.charges > 0);
             if (deposit != null) deposit.RemoveCharge();
         }
@@ -426,7 +429,7 @@ namespace Eremite.Buildings
             if (state.progress < 1f) return;
             state.progress = 0f;
             ProductionStorage.Store(Result(recipeModel.producedGood.ToGood(), recipeModel));
-            StoreExtra(recipeModel.extraProduction);
+            StoreExtra(recipeModel.extraProduction, recipeModel);
             RemoveCharges(1);
         }
     }
