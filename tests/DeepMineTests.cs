@@ -57,36 +57,34 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var mine = Postgame();
             var game = GameIntegration.G;
-            var regular = GameHost.Settings.GetBuilding("Mine");
-            game.StateService.Effects.buildingProductionBonus["Mine"] = 1f;
-            game.StateService.Effects.buildingProductionRate["Mine"] = 1f;
+            // The content's effects for the Mine, applied as the game applies them.
+            void Apply(string effect) => GameHost.Settings.GetEffect("Mine " + effect).Apply();
+            Apply("Bonus");
             int capacity = mine.ProductionStorage.capacity;
-            game.EffectsService.GrantBuildingStorageCapacity("Mine", 5);
+            Apply("Storage");
             Assert.Equal(capacity + 5, mine.ProductionStorage.capacity);
             GameHost.Frame(51);
             Assert.Equal(2, mine.ProductionStorage.goods["Coal"]);
+            Assert.Equal(3, mine.ProductionStorage.goods["Oil"]);
 
-            var perk = ScriptableObject.CreateInstance<RecordingPerk>();
-            var effect = ScriptableObject.CreateInstance<BuildingPerkEffectModel>();
-            effect.building = regular;
-            effect.perk = perk;
-            effect.Apply();
-            Assert.Equal(new Building[] { mine }, perk.buildings);
-            var villagerPerk = ScriptableObject.CreateInstance<VillagerPerkModel>();
-            villagerPerk.name = "Steady Hands";
-            game.WorkplacesService.AddPerk(regular, villagerPerk);
-            Assert.Contains("Steady Hands", game.VillagersService.Villagers.Values.Single(v => v.GetWorkplace() == mine).perks);
+            Apply("Perk");
+            Apply("Workers' Perk");
+            Assert.Equal(new[] { "Mine Tools" }, mine.state.perks);
+            Assert.Contains("Mine Know-how", game.VillagersService.Villagers.Values.Single(v => v.GetWorkplace() == mine).perks);
+            // A Deep Mine built later gets them too, and so does its worker.
+            var later = (Mine)GameHost.Place(DeepMine.Name, new Vector2Int(34, 10));
+            GameHost.Frame(11);
+            Assert.Equal(new[] { "Mine Tools" }, later.state.perks);
+            Assert.Equal(new[] { "Mine Know-how" }, GameHost.Hire(later).perks);
+            // Removed, they leave both mines and their workers.
+            GameHost.Settings.GetEffect("Mine Perk").Remove();
+            GameHost.Settings.GetEffect("Mine Workers' Perk").Remove();
+            Assert.Empty(mine.state.perks.Concat(later.state.perks).Concat(game.VillagersService.Villagers.Values.SelectMany(v => v.perks)));
 
             // The charge upgrade becomes the driller; the composite keeps only its other perks.
             var options = DeepMine.Model.levels[0].options;
             Assert.Equal(DeepMine.Name + "_Automaton", ((AutomatonBuildingPerkModel)options[0]).model.name);
             Assert.Equal(new[] { "Better Picks" }, ((DeepMineUpgrade)options[1]).Perks.Select(p => p.Name));
-        }
-
-        public class RecordingPerk : BuildingPerkModel
-        {
-            public System.Collections.Generic.List<Building> buildings = new();
-            protected override void OnApply(Building building) => buildings.Add(building);
         }
     }
 }

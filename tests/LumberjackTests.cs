@@ -146,28 +146,23 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var hut = Built<Camp>(LumberjackHut.Name);
             var services = GameHost.Services;
-            var camp = GameHost.Settings.GetBuilding("Woodcutters Camp");
-            services.StateService.Effects.buildingProductionBonus["Woodcutters Camp"] = 1f;
-            services.StateService.Effects.buildingProductionRate["Woodcutters Camp"] = 1f;
+            // The content's effects for the Woodcutters Camp, applied as the game applies them.
+            void Apply(string effect) => GameHost.Settings.GetEffect("Woodcutters Camp " + effect).Apply();
+            Apply("Bonus");
             var panel = GameHost.CampPanel();
             panel.Show(hut);
             Assert.Equal("00:05", Text(panel.transform, "Content/Lumberjack Recipes/Time"));
-            services.EffectsService.GrantBuildingStorageCapacity("Woodcutters Camp", 5);
+            Apply("Storage");
             Assert.Equal(hut.model.storageCapacity + 5, hut.ProductionStorage.capacity);
             var worker = GameHost.Hire(hut);
-            var villagerPerk = ScriptableObject.CreateInstance<Eremite.Characters.Villagers.VillagerPerkModel>();
-            villagerPerk.name = "Strong Arms";
-            services.WorkplacesService.AddPerk(camp, villagerPerk);
-            Assert.Equal(new[] { "Strong Arms" }, worker.perks);
-            Assert.Equal(new[] { "Strong Arms" }, services.WorkplacesService.GetPerksFor(LumberjackHut.Name));
-            var perk = ScriptableObject.CreateInstance<Eremite.Model.Effects.BuildingPerkEffectModel>();
-            perk.building = camp;
-            perk.perk = ScriptableObject.CreateInstance<Eremite.Model.BuildingPerkModel>();
-            perk.perk.name = "Sharp Axes";
-            perk.OnApply();
-            Assert.Equal(new[] { "Sharp Axes" }, services.EffectsService.GetPerksFor(hut.model));
+            Apply("Workers' Perk");
+            Assert.Equal(new[] { "Woodcutters Camp Know-how" }, worker.perks);
+            Apply("Perk");
+            Assert.Equal(new[] { "Woodcutters Camp Tools" }, hut.state.perks);
             Until(() => services.StorageService.GetAmount("Wood") > 0);
             Assert.Equal(2, services.StorageService.GetAmount("Wood"));
+            Assert.Equal(3, hut.ProductionStorage.goods["Herbs"]);
+            Assert.Equal(new[] { "Woodcutters Camp Know-how" }, GameHost.Hire(hut).perks);
             Assert.False(new CampsMonitor().IsActive());
             Assert.False(new NoTreesMarkedMonitor().IsActive());
         }

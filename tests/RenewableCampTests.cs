@@ -92,26 +92,27 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var garden = Camp("Forager's Garden");
             var services = GameHost.Services;
-            var effects = services.StateService.Effects;
+            void Apply(string effect) => GameHost.Settings.GetEffect(effect).Apply();
             // Each node's good takes the bonus of the source camp that gathers it.
-            effects.buildingProductionBonus["Herbalist's Camp"] = 1f;
-            effects.buildingProductionRate["Herbalist's Camp"] = 1f;
+            Apply("Herbalist's Camp Bonus");
             var recipes = Panel(garden);
             Assert.Equal("00:10", Text(recipes, "Time"));
-            services.EffectsService.GrantBuildingStorageCapacity("Forager's Camp", 3);
-            services.EffectsService.GrantBuildingStorageCapacity("Herbalist's Camp", 5);
+            Apply("Forager's Camp Storage");
+            Apply("Herbalist's Camp Storage");
             Assert.Equal(garden.model.storageCapacity + 5, garden.ProductionStorage.capacity);
             var worker = GameHost.Hire(garden);
-            var perk = ScriptableObject.CreateInstance<Eremite.Characters.Villagers.VillagerPerkModel>();
-            perk.name = "Keen Eyes";
-            services.WorkplacesService.AddPerk(GameHost.Settings.GetBuilding("Forager's Camp"), perk);
-            Assert.Equal(new[] { "Keen Eyes" }, worker.perks);
-            Assert.Equal(new[] { "Keen Eyes" }, services.WorkplacesService.GetPerksFor(garden.ModelName));
+            Apply("Forager's Camp Workers' Perk");
+            Apply("Herbalist's Camp Perk");
+            Assert.Equal(new[] { "Forager's Camp Know-how" }, worker.perks);
+            Assert.Equal(new[] { "Herbalist's Camp Tools" }, garden.state.perks);
             Until(() => services.StorageService.GetAmount("Berries") == 1);
             Click(recipes);
             Assert.Equal("00:05", Text(recipes, "Time"));
             Until(() => services.StorageService.GetAmount("Herbs") > 0);
             Assert.Equal(2, services.StorageService.GetAmount("Herbs"));
+            // Herbs come with berries, and with the Herbalist's Camp's extra bonus.
+            Assert.Equal(3, garden.ProductionStorage.goods["Berries"]);
+            Assert.Equal(new[] { "Forager's Camp Know-how" }, GameHost.Hire(garden).perks);
 
             var view = new GameObject("Camp view").AddComponent<GathererHutView>();
             view.RequestArea(garden);

@@ -13,7 +13,7 @@ namespace Eremite
         // What gathering or mining a good brings besides it.
         private static readonly Dictionary<string, string> extraProducts = new Dictionary<string, string>
         {
-            ["Wood"] = "Herbs", ["Meat"] = "Fabric", ["Berries"] = "Dye", ["Herbs"] = "Dye", ["Stone"] = "Oil", ["Reed"] = "Fabric", ["Coal"] = "Oil"
+            ["Wood"] = "Herbs", ["Meat"] = "Fabric", ["Berries"] = "Dye", ["Herbs"] = "Berries", ["Stone"] = "Oil", ["Reed"] = "Fabric", ["Coal"] = "Oil"
         };
 
         // Each production building gets effects that raise its yield, speed and extra yield, its storage,
