@@ -34,7 +34,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             ExperimentalBlueprints.Buy();
             Assert.Equal("", GameIntegration.Message);
 
-            var added = new[] { LumberjackHut.Name, DeepMine.Name, ExperimentalBlueprints.SoilName }.Concat(GeyserBlueprints.Names)
+            var added = new[] { "Homestead", "Rainpunk Foundry", "Finesmith", LumberjackHut.Name, DeepMine.Name, ExperimentalBlueprints.SoilName }.Concat(GeyserBlueprints.Names)
                 .Concat(SustainableCamps.Kinds.Select(k => k.Name)).ToArray();
             var offered = state.currentPick.options;
             Assert.Equal(3, offered.Count);

@@ -35,7 +35,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Host.Start();
             GameHost.Win();
             GameHost.Frame();
-            var panel = new GameObject("Buildings Panel").AddComponent<BuildingsPanel>();
+            var panel = Object.FindObjectOfType<BuildingsPanel>();
             panel.StartPlacing(GameHost.Settings.GetBuilding(ExperimentalBlueprints.SoilName));
             GameHost.PlaceOre(new Vector2Int(4, 2), 5);
             var tiles = new List<Vector2Int> { new(2, 2), new(3, 2), new(3, 2), new(4, 2), new(30, 2), new(60, 2) };

@@ -142,7 +142,11 @@ namespace Obmevik.ExpandedPostgame.Tests
         [Fact]
         public void CompletionScreenRevealsTheRewardsAndKeepPlayingClosesIt()
         {
-            Postgame();
+            Host.Start();
+            var level = Serviceable.MetaStateService.Level;
+            (level.level, level.exp, level.targetExp) = (0, 0, 100);
+            GameHost.Win();
+            GameHost.Frame();
             Gain(20);
             GameHost.Frame();
             var screen = Popup(true);
@@ -151,7 +155,8 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal(0, Time.timeScale);
             GameHost.Frame(20, .5f);
             var rows = Field<RectTransform>(screen, "content").Find("Postgame reward list").GetComponentsInChildren<TMP_Text>().Select(t => t.text).ToArray();
-            Assert.Equal(new[] { "SETTLEMENT REWARDS", "Citadel XP: 300", "Coins: 40", "Supplies: 40", "Seal fragments: 1", "POSTGAME REWARDS",
+            Assert.Equal(new[] { "SETTLEMENT REWARDS", "Citadel XP: 300", "Coins: 40", "Supplies: 40", "Seal fragments: 1", "Win a Settlement",
+                "Citadel Upgrade 1", "Citadel Upgrade 2", "POSTGAME REWARDS",
                 "Citadel XP: +150", "Coins: +20", "Supplies: +20", "Seal fragments: +5", "Reserve embarkation points: +2",
                 "Postgame rewards collected when moving on.", "Additional cycle time: 0 years (rounded down)" }, rows);
             var keep = Field<Button>(screen, "continueButton");
@@ -188,9 +193,9 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Null(GameController.Instance);
             Assert.True(MainController.Instance.IsWorldMapLoaded);
             Assert.Equal(1, Time.timeScale);
-            Object.FindObjectOfType<GameMenuPopup>(true).MoveOn();
-            GameHost.Frame();
+            GameHost.Frame(3);
             Assert.Equal((year + 1, fragments + 5, points + 2, coins + 20, 1, 50), Payouts());
+            Assert.Empty(EngineHost.Errors);
         }
 
         // Job 14: with extra rewards off only the years are added; a custom game adds nothing.

@@ -37,7 +37,7 @@ namespace Eremite.Controller
         // Leaves the settlement for the world map.
         public async UniTask LoadWorldMap()
         {
-            GameController.Instance = null;
+            GameHost.Leave();
             IsWorldMapLoaded = true;
         }
     }

@@ -49,6 +49,7 @@ namespace Eremite.Services
         {
             StateService.GameObjectives.hasWon = true;
             StateService.GameObjectives.finished = true;
+            GrantVictoryRewards();
             UnityEngine.Object.FindObjectOfType<Eremite.View.HUD.Result.GameResultPopup>(true)?.Show(true);
         }
     }

@@ -116,6 +116,7 @@ namespace Eremite
                 Relic("Dangerous Glade Event", DangerLevel.Dangerous, sound), Relic("Forbidden Glade Event", DangerLevel.Forbidden, sound), Relic("Ruins", DangerLevel.None, null)
             };
             Building<BuildingModel, Hearth>("Hearth", category).canBePicked = false;
+            PlainBlueprints(category);
             content.simpleSeasonalEffects = new[] { ("Clear Skies", true), ("Heavy Rain", false), ("Warm Winds", true), ("Thick Fog", false) }.Select(e => Named<SimpleSeasonalEffectModel>(e.Item1, s =>
                 { s.displayName = Text(s.name); s.isPositive = e.Item2; s.isInCustomMode = true; s.effect = Effect<EffectModel>(s.name + " Effect"); })).ToArray();
             content.traders = new[] { Named<TraderModel>("Trader", t => t.merchandise = new[] { new TraderMerch { Chance = 1, reward = Effect<EffectModel>("Trader Perk", EffectRarity.Uncommon) } }) };
@@ -129,6 +130,7 @@ namespace Eremite
             PrestigeModifiers = Enumerable.Range(1, 20).Select(level => Effect<EffectModel>("Prestige Modifier " + level)).ToArray();
             content.metaCurrencies = new[] { "Coins", "Supplies" }.Select(name => Named<MetaCurrencyModel>(name, m => { m.displayName = Text(name); m.icon = Icon("Icon_" + name); })).ToArray();
             metaConfig = Named<MetaConfig>("Meta Config", m => { m.expPerReputationPoint = 10; m.expForVictory = 100; m.levels = Enumerable.Range(1, 10).Select(l => new LevelModel { expCeiling = 100 * l }).ToArray(); });
+            VictoryContent();
 
             content.recipes = content.Buildings.SelectMany(Recipes).ToArray();
             content.gatherersHutsRecipes = content.recipes.OfType<GathererHutRecipeModel>().ToArray();

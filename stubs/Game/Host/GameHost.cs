@@ -59,7 +59,6 @@ namespace Eremite
             // The settlement's scene: normal speed, its HUD.
             Time.timeScale = 1f;
             ShowHud();
-            foreach (var panel in Object.FindObjectsOfType<GameProgressionPanel>(true)) panel.CacheState();
             CreateOrdersViews();
             CreateBuildingViews();
             services.Loaded = true;

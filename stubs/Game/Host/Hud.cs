@@ -45,6 +45,7 @@ namespace Eremite
             Wire(popup, "decisionPopup", Popup<DecisionPopup>("Decision Popup", canvas));
 
             Popup<GameMenuPopup>("Game Menu", canvas);
+            ShowBuildingsPanel(canvas);
             var wiki = Popup<WikiBuildingsPanel>("Wiki Buildings", canvas);
             var preview = Rect("Simple Preview", wiki.transform).gameObject.AddComponent<SimplePreview>();
             Wire(preview, "descText", Label("Description", preview.transform, ""));

@@ -64,6 +64,8 @@ namespace Eremite.View.HUD.Result
         public void SetUp()
         {
             gainedCurrency.Clear();
+            completedGoals.Clear();
+            completedGoals.AddRange(Serviceable.StateService.GameObjectives.completedGoals);
             foreach (MetaCurrency currency in Serviceable.StateService.Conditions.rewards)
                 gainedCurrency[currency.name] = (gainedCurrency.TryGetValue(currency.name, out int amount) ? amount : 0) + currency.amount;
         }
