@@ -20,6 +20,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Host.Start();
             GameHost.Win();
             GameHost.Frame();
+            GameHost.TakeBlueprint(DeepMine.Name);
             var mine = (Mine)GameHost.Place(DeepMine.Name, new Vector2Int(30, 10));
             GameHost.Hire(mine);
             GameHost.Frame(11);

@@ -19,10 +19,12 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame();
             var springs = GameIntegration.G.SpringsService;
             var field = new Vector2Int(30, 30);
+            GameHost.TakeBlueprint("obmevik.expandedpostgame_StormGeyser");
             Assert.NotNull(GameHost.Place("obmevik.expandedpostgame_StormGeyser", field));
             Assert.Null(GameHost.Place("obmevik.expandedpostgame_StormGeyser", new Vector2Int(4, 4)));
             GameHost.Frame(301);
             Assert.Equal("Storm Spring", springs.springs[field].Name);
+            GameHost.TakeBlueprint("obmevik.expandedpostgame_DrizzleGeyser");
             // A site whose fields are still taken (here by itself, unbuilt) gets no spring.
             var site = GameHost.Place("obmevik.expandedpostgame_DrizzleGeyser", new Vector2Int(36, 30));
             ((SpawnerModel)site.model).effects[0].Apply(EffectContextType.Building, site.ModelName, site.Id);

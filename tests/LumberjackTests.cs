@@ -20,6 +20,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Win();
             GameHost.Frame();
             Assert.True(GameIntegration.State.Started);
+            GameHost.TakeBlueprint(model);
             var building = (T)GameHost.Place(model, new Vector2Int(4, 4));
             Until(building.IsFinished);
             return building;
@@ -100,6 +101,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             var map = GameHost.Services.MapService;
             // The entrance faces down: the passage leaves the core at column 7 and runs to row 0 of the 14x14 grove.
             GameHost.PlantTree("Common Tree", new Vector2Int(4 + 7, 4));
+            GameHost.TakeBlueprint(LumberjackHut.Name);
             Assert.Null(GameHost.Place(LumberjackHut.Name, new Vector2Int(4, 4)));
             GameHost.Services.StateService.World.glades.Add(new Eremite.Model.State.GladeState { fields = { new Vector2Int(30 + 7, 6) } });
             Assert.Null(GameHost.Place(LumberjackHut.Name, new Vector2Int(30, 4)));

@@ -98,6 +98,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.False(Plugin.Instance.Failed);
             Assert.Empty(EngineHost.Errors);
 
+            GameHost.TakeBlueprint("Academy");
             var academy = (Institution)GameHost.Place("Academy", new Vector2Int(30, 30));
             GameHost.Frame(12);
             GameHost.InstitutionPanel.Show(academy);

@@ -80,8 +80,12 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal("POSTGAME SETTLEMENT", Label(Field<Button>(popup, "continueButton")));
             Content.Unlock(GameIntegration.Outpost);
             Assert.False(Content.IsUnlocked(GameIntegration.Outpost));
+            Assert.Null(GameHost.Place(GameIntegration.OutpostName, new Vector2Int(4, 4)));
             Field<Button>(popup, "continueButton").onClick.Invoke();
             Assert.False(popup.gameObject.activeSelf);
+            GameHost.Frame();
+            Assert.NotNull(GameHost.Place(GameIntegration.OutpostName, new Vector2Int(4, 4)));
+            Assert.Null(GameHost.Place(GameIntegration.OutpostName, new Vector2Int(20, 4)));
         }
 
         // Job 4.

@@ -72,6 +72,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Click(recipes);
             Assert.Equal("Large Reed Deposit", Text(recipes, "Tree"));
 
+            GameHost.TakeBlueprint(SustainableCamps.Kinds.First(k => k.Title == "Wildlife Lodge").Name);
             var lodge = (GathererHut)GameHost.Place(SustainableCamps.Kinds.First(k => k.Title == "Wildlife Lodge").Name, new Vector2Int(30, 4));
             recipes = Panel(lodge);
             Assert.Equal("Large Meat Deposit", Text(recipes, "Tree"));

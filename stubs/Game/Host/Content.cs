@@ -132,6 +132,7 @@ namespace Eremite
             metaConfig = Named<MetaConfig>("Meta Config", m => { m.expPerReputationPoint = 10; m.expForVictory = 100; m.levels = Enumerable.Range(1, 10).Select(l => new LevelModel { expCeiling = 100 * l }).ToArray(); });
             VictoryContent();
 
+            EssentialBuildings();
             content.recipes = content.Buildings.SelectMany(Recipes).ToArray();
             content.gatherersHutsRecipes = content.recipes.OfType<GathererHutRecipeModel>().ToArray();
             return content;

@@ -53,6 +53,7 @@ namespace Eremite
                     services.MapService.fields[new Vector2Int(x, y)] = new Field { Type = x < MapSize / 2 ? FieldType.Grass : FieldType.DryGround };
             services.CalendarService.durations = new Dictionary<Season, float> { [Season.Drizzle] = 120, [Season.Clearance] = 240, [Season.Storm] = 120 };
             services.ReputationService.ReputationToWin = ReputationToWin;
+            UnlockStartingBuildings();
             ModdedSaveManager.BeginSettlement();
             foreach (var modifier in biome.Difficulty.modifiers.Take(prestige)) modifier.Apply();
             services.StateService.Conditions.rewards = Settings.metaCurrencies.Select(c => new MetaCurrency(c.Name, 40)).ToList();
@@ -104,6 +105,7 @@ namespace Eremite
         // Places a building of the model at the field through the game's own path (null where it can't stand).
         public static Building Place(string model, Vector2Int field, int rotation = 0)
         {
+            if (!CanBuild(Settings.GetBuilding(model))) return null;
             var building = new BuildingCreator().CreateBuilding(Settings.GetBuilding(model), rotation);
             building.SetPosition(field.ToWorld());
             if (building.CanBePlaced()) building.ManualPlacingFinished();
