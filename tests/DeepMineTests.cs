@@ -20,6 +20,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Win();
             GameHost.Frame();
             GameHost.PlaceOre(new Vector2Int(40, 40), 5);
+            GameHost.TakeBlueprint(DeepMine.Name);
             var mine = (Mine)GameHost.Place(DeepMine.Name, new Vector2Int(30, 10));
             GameHost.Hire(mine);
             GameHost.Frame(11);

@@ -71,6 +71,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal("Large Reed Deposit", Text(recipes, "Tree"));
 
             // The lodge gathers the biome's lake as the fishing hut's node.
+            GameHost.TakeBlueprint(SustainableCamps.Kinds.First(k => k.Title == "Wildlife Lodge").Name);
             var lodge = (GathererHut)GameHost.Place(SustainableCamps.Kinds.First(k => k.Title == "Wildlife Lodge").Name, new Vector2Int(30, 4));
             Until(lodge.IsFinished);
             recipes = Panel(lodge);

@@ -53,6 +53,7 @@ namespace Eremite
                     services.MapService.fields[new Vector2Int(x, y)] = new Field { Type = x < MapSize / 2 ? FieldType.Grass : FieldType.DryGround };
             services.CalendarService.durations = new Dictionary<Season, float> { [Season.Drizzle] = 120, [Season.Clearance] = 240, [Season.Storm] = 120 };
             services.ReputationService.ReputationToWin = ReputationToWin;
+            UnlockStartingBuildings();
             ModdedSaveManager.BeginSettlement();
             foreach (var modifier in biome.Difficulty.modifiers.Take(prestige)) modifier.Apply();
             GenerateMap(services, seed);
@@ -60,7 +61,6 @@ namespace Eremite
             // The settlement's scene: normal speed, its HUD.
             Time.timeScale = 1f;
             ShowHud();
-            foreach (var panel in Object.FindObjectsOfType<GameProgressionPanel>(true)) panel.CacheState();
             CreateOrdersViews();
             CreateBuildingViews();
             CreateMapViews();
@@ -110,6 +110,7 @@ namespace Eremite
         // Places a building of the model at the field through the game's own path (null where it can't stand).
         public static Building Place(string model, Vector2Int field, int rotation = 0)
         {
+            if (!CanBuild(Settings.GetBuilding(model))) return null;
             var building = new BuildingCreator().CreateBuilding(Settings.GetBuilding(model), rotation);
             building.SetPosition(field.ToWorld());
             ShowPlanOverlays(building);
