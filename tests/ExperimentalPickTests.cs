@@ -47,6 +47,12 @@ namespace Obmevik.ExpandedPostgame.Tests
             rewards.Reroll();
             rewards.Extend();
             Assert.Equal(before, state.currentPick.options.Select(o => o.building));
+            // A blueprint taken meanwhile leaves the open pick, which is topped up from the locked ones.
+            GameHost.TakeBlueprint(before[1]);
+            GameHost.Frame();
+            Assert.Equal(3, offered.Count);
+            Assert.DoesNotContain(before[1], offered.Select(o => o.building));
+            Assert.All(offered, o => Assert.Equal("Experimental", o.set));
 
             var picked = GameHost.Settings.GetBuilding(offered[0].building);
             rewards.SetRewardAsPicked(offered[0]);

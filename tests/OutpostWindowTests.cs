@@ -31,7 +31,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.Frame();
             var outpost = (Institution)GameHost.Place(GameIntegration.OutpostName, new Vector2Int(20, 20));
             if (finished) GameHost.Frame(12);
-            GameHost.InstitutionPanel.Show(outpost);
+            GameHost.Select(outpost);
             GameHost.Frame();
             return outpost;
         }
@@ -109,7 +109,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             GameHost.TakeBlueprint("Academy");
             var academy = (Institution)GameHost.Place("Academy", new Vector2Int(30, 30));
             GameHost.Frame(12);
-            GameHost.InstitutionPanel.Show(academy);
+            GameHost.Select(academy);
             GameHost.Frame();
             Assert.Equal(new[] { "BG_Panel", "MainPanel", "RecipesPanel", "ActiveEffectsPanel", "IngredientsStoragePanel", "TabsPanel" },
                 Content.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));

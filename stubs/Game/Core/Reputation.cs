@@ -170,10 +170,11 @@ namespace Eremite.Services
             State.currentPick = null;
         }
 
-        // Each frame: the next pick is drawn once the previous one was taken.
+        // Each frame: the next pick is drawn once the previous one was taken; an open pick loses what was unlocked meanwhile.
         public void Update()
         {
             if (State.currentPick == null) State.currentPick = CreateNextPicks();
+            else ValidateCurrentOptions();
         }
 
         public bool CanAffordReroll()
