@@ -238,7 +238,7 @@ namespace Obmevik.ExpandedPostgame.Tests
         {
             var orders = Postgame(seconds: 480f);
             var services = GameHost.Services;
-            foreach (var wildcard in services.BiomeService.Blueprints.wildcards) services.GameContentService.Unlock(wildcard.building);
+            foreach (var wildcard in services.BiomeService.Blueprints.wildcards) GameHost.TakeBlueprint(wildcard.building.Name);
             GameHost.Settings.effects.Single(e => e.Name == "Epic Cornerstone").Apply();
             GameHost.Place(GameIntegration.OutpostName, new Vector2Int(4, 4));
             Store("Pack of Luxury Goods", 50);

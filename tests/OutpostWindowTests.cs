@@ -339,7 +339,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal("Not enough amber.", Message);
             Assert.Equal(10, Stock("Amber"));
             Store("Amber", 90);
-            foreach (var blueprint in Game.BiomeService.Blueprints.wildcards) Game.GameContentService.Unlock(blueprint.building);
+            foreach (var blueprint in Game.BiomeService.Blueprints.wildcards) GameHost.TakeBlueprint(blueprint.building.Name);
             Click(Tile("Blueprint choices", 0));
             Assert.Equal("All available blueprints are already unlocked.", Message);
             Assert.Equal(100, Stock("Amber"));

@@ -64,7 +64,7 @@ namespace Obmevik.ExpandedPostgame.Tests
                 GameHost.Frame(3);
                 Assert.False(state.Started);
                 Assert.Equal("CONTINUE", Label(Field<Button>(Popup(false), "continueButton")));
-                Content.Unlock(GameIntegration.Outpost);
+                GameHost.TakeBlueprint(GameIntegration.OutpostName);
                 Assert.False(Content.IsUnlocked(GameIntegration.Outpost));
             }
         }
@@ -78,7 +78,7 @@ namespace Obmevik.ExpandedPostgame.Tests
             var popup = Popup(false);
             Assert.True(popup.gameObject.activeSelf);
             Assert.Equal("POSTGAME SETTLEMENT", Label(Field<Button>(popup, "continueButton")));
-            Content.Unlock(GameIntegration.Outpost);
+            GameHost.TakeBlueprint(GameIntegration.OutpostName);
             Assert.False(Content.IsUnlocked(GameIntegration.Outpost));
             Assert.Null(GameHost.Place(GameIntegration.OutpostName, new Vector2Int(4, 4)));
             Field<Button>(popup, "continueButton").onClick.Invoke();
