@@ -151,12 +151,13 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.Equal(string.Format("Calming the Forest ({0:P0})", .1875), row.Find("Label").GetComponent<TMP_Text>().text);
             Assert.Equal("−22", row.Find("Counter").GetComponent<TMP_Text>().text);
 
-            hearths[0].state.hubIndex = hearths[1].state.hubIndex = GameHost.Settings.hubsTiers.Length - 1;
+            hearths[0].UpgradeHub();
+            hearths[1].UpgradeHub();
             GameHost.Frame(3);
             Click(Tile("Forest stages", 1));
             Click(Action("Complete stage"));
             Assert.Single(State.Stages);
-            hearths[2].state.hubIndex = GameHost.Settings.hubsTiers.Length - 1;
+            hearths[2].UpgradeHub();
             GameHost.Frame(3);
             Click(Action("Complete stage"));
             Assert.Equal(2, State.Stages.Count);

@@ -96,6 +96,9 @@ namespace Eremite.Buildings
         // A burning hearth calms the forest by 10 hostility.
         public override void OnFinished() => Serviceable.GameServices.HostilityService.AddSourcePoints(HostilityService.HearthsSource, -10);
 
+        // The player raises the hearth to the next hub tier, up to the last.
+        public void UpgradeHub() => state.hubIndex = System.Math.Min(state.hubIndex + 1, Serviceable.Settings.hubsTiers.Length - 1);
+
         public void SetUp(HearthState state)
         {
             this.state = state;
