@@ -104,7 +104,11 @@ namespace Obmevik.ExpandedPostgame
             }
         }
 
-        internal static bool Available => Eligible.Any();
+        /// <summary>
+        /// Each card already queued takes one eligible building, so another is sold only while
+        /// more buildings than queued cards are eligible.
+        /// </summary>
+        internal static bool Available => Eligible.Count() > GameIntegration.State.ExperimentalBlueprintQueue.Count(experimental => experimental);
 
         /// <summary>
         /// Up to three distinct eligible buildings in random order; fewer, or none, when fewer are
@@ -131,7 +135,7 @@ namespace Obmevik.ExpandedPostgame
                 GameIntegration.Message = "Not enough amber.";
                 return;
             }
-            // Returns without charging or a message when no building is eligible.
+            // Returns without charging or a message when no building is left for another card.
             if (!Available)
             {
                 return;

@@ -217,8 +217,13 @@ namespace Obmevik.ExpandedPostgame
             nextRefresh = Time.unscaledTime + .2f;
             ResourceModel tree = SustainableCamps.Selected(camp);
             // With no eligible node, the button is disabled and the outputs and time are left as
-            // they were.
-            if (tree == null) { treeName.text = "No eligible nodes in this biome"; treeButton.interactable = false; return; }
+            // they were, unless the camp was just switched to and they are the previous camp's.
+            if (tree == null)
+            {
+                treeName.text = "No eligible nodes in this biome"; treeButton.interactable = false;
+                if (shownTree == null) { timeText.text = ""; treeImage.sprite = normalTreeSprite; foreach (Transform child in outputs) Destroy(child.gameObject); }
+                return;
+            }
             GathererHutRecipeModel recipe = SustainableCamps.Recipe(camp, tree);
             // The production time is recomputed on every refresh because building effects can
             // change it while the node stays the same.

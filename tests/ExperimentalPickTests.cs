@@ -59,6 +59,15 @@ namespace Obmevik.ExpandedPostgame.Tests
             Assert.True(GameIntegration.G.GameContentService.IsUnlocked(picked));
             Assert.Empty(GameIntegration.State.ExperimentalBlueprintQueue);
 
+            // With one locked building left, one card is sold: a second would have nothing to offer.
+            foreach (var name in added.Where(n => !GameIntegration.G.GameContentService.IsUnlocked(GameHost.Settings.GetBuilding(n))).Skip(1))
+                GameHost.TakeBlueprint(name);
+            GameIntegration.G.StorageService.Store(new Good("Amber", 1000), StorageOperationType.Base);
+            ExperimentalBlueprints.Buy();
+            ExperimentalBlueprints.Buy();
+            Assert.Equal(new[] { true }, GameIntegration.State.ExperimentalBlueprintQueue);
+            rewards.SetRewardAsPicked(state.currentPick.options.Single());
+
             // A normal wild pick afterwards is the game's own.
             rewards.GrantWildPick();
             Assert.All(state.currentPick.options, o => Assert.Null(o.set));
