@@ -13,7 +13,6 @@ using Eremite.Services;
 using Eremite.Services.Monitors;
 using Eremite.View.HUD;
 using HarmonyLib;
-using Obmevik.ExpandedPostgame;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -40,7 +40,7 @@ namespace Obmevik.ExpandedPostgame
                 // head is read.
                 GameIntegration.State.ReconcileBlueprintQueue(state.wildPicksLeft);
                 return state.currentPick?.isWild == true
-                    && (GameIntegration.State.ExperimentalBlueprintQueue.FirstOrDefault());
+                    && GameIntegration.State.ExperimentalBlueprintQueue.FirstOrDefault();
             }
         }
 

@@ -41,10 +41,9 @@ namespace Obmevik.ExpandedPostgame
             State = null;
         }
         /// <summary>
-        /// The cast to UnityEngine.Object uses Unity's null check, so a destroyed plugin counts as
-        /// missing.
+        /// Unity's null check makes a destroyed plugin count as missing.
         /// </summary>
-        internal static bool Active => (UnityEngine.Object)Plugin.Instance != null && !Plugin.Instance.Failed
+        internal static bool Active => Plugin.Instance != null && !Plugin.Instance.Failed
             && Ready && State?.Started == true && !State.Departed;
         /// <summary>
         /// Only a finished, awake outpost counts.

@@ -17,7 +17,7 @@ namespace Obmevik.ExpandedPostgame;
 internal sealed class GoIntoLumberjackHut : GoToWorkplace
 {
     private Camp camp;
-    public override ActorTaskType Type { get { return ((ActorTaskType)401); } }
+    public override ActorTaskType Type { get { return (ActorTaskType)401; } }
 
     protected override void OnSetUp()
     {
@@ -41,7 +41,7 @@ internal sealed class CutTreeInsideHut : ActorTask
 {
     private Camp camp;
     private CampProductionState production;
-    public override ActorTaskType Type { get { return ((ActorTaskType)402); } }
+    public override ActorTaskType Type { get { return (ActorTaskType)402; } }
 
     protected override void OnInitFields()
     {

@@ -106,7 +106,7 @@ internal sealed class OutpostActions : Serviceable {
     }
 
     private static Good Item(string suffix, int count) =>
-        new((GameIntegration.Good(suffix)).Name, suffix == "Amber" ? count : Plugin.StageCost(count));
+        new(GameIntegration.Good(suffix).Name, suffix == "Amber" ? count : Plugin.StageCost(count));
     internal static int Count(string key) => State.Purchases.TryGetValue(key, out var count) ? count : 0;
     internal static int Price(string key, int basePrice, bool wildcard = false) =>
         Plugin.Scale(Rules.Price(basePrice, Count(key), wildcard), key == "blueprint" || key == "wildcard" || key == "experimental" ? "Blueprint cost" : "Relic cost");

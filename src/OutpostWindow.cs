@@ -265,7 +265,7 @@ namespace Obmevik.ExpandedPostgame
             var button = Square(row, index, count, () => good.icon, () => string.Format("{0}/{1}", GameIntegration.G.StorageService.GetAmount(good.Name), amount), () => { });
             // Count is the child created by Square. The number turns red while storage is below
             // the required amount.
-            refresh.Add(() => ((Transform)button.transform.Find("Count")).GetComponent<TMP_Text>().color = GameIntegration.G.StorageService.GetAmount(good.Name) >= amount ? Color.white : new Color(1, .4f, .3f));
+            refresh.Add(() => button.transform.Find("Count").GetComponent<TMP_Text>().color = GameIntegration.G.StorageService.GetAmount(good.Name) >= amount ? Color.white : new Color(1, .4f, .3f));
             button.gameObject.AddComponent<SimpleTooltipRemoteTrigger>().SetUp(() => good.displayName.Text, () =>
                 string.Format("Required: {0}\nIn storage: {1}", amount, GameIntegration.G.StorageService.GetAmount(good.Name)));
         }
@@ -440,8 +440,8 @@ namespace Obmevik.ExpandedPostgame
             {
                 // Prestige expeditions can be selected only from prestige level 1 upward.
                 prestige.interactable = PrestigeExpeditions.Level >= 1;
-                ((Image)prestige.transform.Find("Icon").GetComponent<Image>()).color = PrestigeExpeditions.Available ? Color.white : Color.gray;
-                ((Image)forest.transform.Find("Icon").GetComponent<Image>()).color = Progression.ExpeditionAvailable ? Color.white : Color.gray;
+                prestige.transform.Find("Icon").GetComponent<Image>().color = PrestigeExpeditions.Available ? Color.white : Color.gray;
+                forest.transform.Find("Icon").GetComponent<Image>().color = Progression.ExpeditionAvailable ? Color.white : Color.gray;
                 // The frame is reset to white on every refresh; only the icon is greyed when a
                 // type is unavailable.
                 forest.GetComponent<Image>().color = Color.white;
