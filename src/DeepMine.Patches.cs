@@ -222,7 +222,7 @@ namespace Obmevik.ExpandedPostgame
     /// <summary>Gives the deep mine the production bonus of the regular mine.</summary>
     [HarmonyPatch(typeof(ProductionCalculator), "GetBuildingProductionBonus")]
     static class DeepMineYieldBonus
-    { static void Postfix(ProductionCalculator __instance,string building,ref float __result){ if(building=="obmevik.expandedpostgame_DeepMine") __result+=__instance.GetBuildingProductionBonus("Mine"); } }
+    { static void Postfix(ProductionCalculator __instance,string building,ref float __result){ if(building==DeepMine.Name) __result+=__instance.GetBuildingProductionBonus(DeepMine.Original); } }
 
     /// <summary>Gives the deep mine the regular mine's extra production bonus.</summary>
     [HarmonyPatch(typeof(ProductionCalculator), "GetBuildingExtraProductionBonus")]
@@ -232,7 +232,7 @@ namespace Obmevik.ExpandedPostgame
         {
             // This only adds the regular mine's bonus for extra production. A missing "Mine" entry
             // leaves the result unchanged.
-            if(isExtra && DeepMine.Is(building) && GameIntegration.G.StateService.Effects.buildingPercentageExtraProductionBonus.TryGetValue("Mine",out float bonus))
+            if(isExtra && DeepMine.Is(building) && GameIntegration.G.StateService.Effects.buildingPercentageExtraProductionBonus.TryGetValue(DeepMine.Original,out float bonus))
                 __result+=bonus;
         }
     }
@@ -246,7 +246,7 @@ namespace Obmevik.ExpandedPostgame
         /// consulted here.
         /// </summary>
         static void Prefix(ref BuildingModel buildingModel)
-        { if(buildingModel.Name=="obmevik.expandedpostgame_DeepMine") buildingModel=GameIntegration.Models.GetBuilding("Mine"); }
+        { if(buildingModel.Name==DeepMine.Name) buildingModel=GameIntegration.Models.GetBuilding(DeepMine.Original); }
     }
 
     /// <summary>
@@ -254,7 +254,7 @@ namespace Obmevik.ExpandedPostgame
     /// </summary>
     [HarmonyPatch(typeof(EffectsService), "GetBuildingStorageCapacity")]
     static class DeepMineStorageBonus
-    { static void Postfix(string building,ref int __result){ if(building=="obmevik.expandedpostgame_DeepMine"&&GameIntegration.G.StateService.Effects.buildingRawStorageBonus.TryGetValue("Mine",out int bonus)) __result+=bonus; } }
+    { static void Postfix(string building,ref int __result){ if(building==DeepMine.Name&&GameIntegration.G.StateService.Effects.buildingRawStorageBonus.TryGetValue(DeepMine.Original,out int bonus)) __result+=bonus; } }
 
     /// <summary>
     /// Capacity derives from the regular mine's bonus, so every deep mine recalculates when that
@@ -262,12 +262,12 @@ namespace Obmevik.ExpandedPostgame
     /// </summary>
     [HarmonyPatch(typeof(EffectsService), "GrantBuildingStorageCapacity")]
     static class DeepMineRefreshStorage
-    { static void Postfix(string building){ if(building=="Mine") foreach(var mine in GameIntegration.G.BuildingsService.Mines.Values.Where(DeepMine.Is)) GameIntegration.Call(mine.ProductionStorage,"RecalculateCapacity"); } }
+    { static void Postfix(string building){ if(building==DeepMine.Original) foreach(var mine in GameIntegration.G.BuildingsService.Mines.Values.Where(DeepMine.Is)) GameIntegration.Call(mine.ProductionStorage,"RecalculateCapacity"); } }
 
     /// <summary>Adds the regular mine's perks to the deep mine model.</summary>
     [HarmonyPatch(typeof(EffectsService), "GetPerksFor")]
     static class DeepMineBuildingPerks
-    { static void Postfix(EffectsService __instance,BuildingModel building,ref List<string> __result){ if(building.Name!="obmevik.expandedpostgame_DeepMine")return; __result=(__result??new List<string>()).Concat(__instance.GetPerksFor(GameIntegration.Models.GetBuilding("Mine"))??new List<string>()).ToList(); } }
+    { static void Postfix(EffectsService __instance,BuildingModel building,ref List<string> __result){ if(building.Name!=DeepMine.Name)return; __result=(__result??new List<string>()).Concat(__instance.GetPerksFor(GameIntegration.Models.GetBuilding(DeepMine.Original))??new List<string>()).ToList(); } }
 
     /// <summary>Applies or removes perks of the regular mine on finished deep mines too.</summary>
     [HarmonyPatch]
@@ -284,7 +284,7 @@ namespace Obmevik.ExpandedPostgame
         /// </summary>
         static void Postfix(BuildingPerkEffectModel __instance,System.Reflection.MethodBase __originalMethod)
         {
-            if(__instance.building.Name!="Mine")return;
+            if(__instance.building.Name!=DeepMine.Original)return;
             // This iterates a snapshot so applying perks does not enumerate the live mine
             // collection.
             foreach(var mine in GameIntegration.G.BuildingsService.Mines.Values.Where(c=>DeepMine.Is(c)&&c.IsFinished()).ToArray())
@@ -297,7 +297,7 @@ namespace Obmevik.ExpandedPostgame
     /// <summary>Adds the regular mine's workplace perks to the deep mine.</summary>
     [HarmonyPatch(typeof(WorkplacesService), "GetPerksFor", new Type[]{typeof(string)})]
     static class DeepMineWorkplacePerks
-    { static void Postfix(WorkplacesService __instance,string building,ref List<string> __result){ if(building=="obmevik.expandedpostgame_DeepMine") __result=__result.Concat(__instance.GetPerksFor("Mine")).ToList(); } }
+    { static void Postfix(WorkplacesService __instance,string building,ref List<string> __result){ if(building==DeepMine.Name) __result=__result.Concat(__instance.GetPerksFor(DeepMine.Original)).ToList(); } }
 
     [HarmonyPatch]
     static class DeepMineLiveWorkplacePerks
@@ -313,7 +313,7 @@ namespace Obmevik.ExpandedPostgame
         /// </summary>
         static void Postfix(WorkplacesService __instance,BuildingModel building,VillagerPerkModel perk,System.Reflection.MethodBase __originalMethod)
         {
-            if(building.Name!="Mine")return;
+            if(building.Name!=DeepMine.Original)return;
             foreach(var villager in GameIntegration.G.VillagersService.Villagers.Values.Where(DeepMine.Is).ToArray())
                 GameIntegration.Call(__instance,__originalMethod.Name=="AddPerk"?"ApplyVillagerPerk":"RemoveVillagerPerk",villager,perk);
         }

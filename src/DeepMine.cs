@@ -20,7 +20,7 @@ internal sealed class DeepMine : Serviceable
 
     internal static bool Is(Building building) => building != null && building.ModelName == Name;
     internal static bool Is(Actor actor) => actor != null && actor.HasWorkplace() && Is(actor.GetWorkplace());
-    private static LocaText Text(string key, string value) => LocalizationManager.ToLocaText("obmevik.expandedpostgame", "DeepMine", key, value, SystemLanguage.English);
+    private static LocaText Text(string key, string value) => LocalizationManager.ToLocaText(GameIntegration.Id, "DeepMine", key, value, SystemLanguage.English);
 
     internal static void Register()
     {

@@ -228,7 +228,7 @@ namespace Obmevik.ExpandedPostgame
                 switch (record.Selected)
                 {
                     case CityOrder.Outpost:
-                        amount = sim.BuildingsService.Institutions.Values.Any(b => b.ModelName == "obmevik.expandedpostgame_CitadelOutpost" && b.IsFinished()) ? 1 : 0;
+                        amount = sim.BuildingsService.Institutions.Values.Any(b => b.ModelName == GameIntegration.OutpostName && b.IsFinished()) ? 1 : 0;
                         condition = amount >= 1;
                         break;
                     case CityOrder.Calm:

@@ -19,7 +19,7 @@ namespace Obmevik.ExpandedPostgame
     {
         internal const string SoilName = "obmevik.expandedpostgame_FertileSoil";
         static readonly System.Random random = new System.Random();
-        static readonly string[] pool = { "Homestead", "Rainpunk Foundry", "Finesmith", SoilName, "obmevik.expandedpostgame_LumberjackHutGrove", "obmevik.expandedpostgame_DeepMine" };
+        static readonly string[] pool = { "Homestead", "Rainpunk Foundry", "Finesmith", SoilName, LumberjackHut.Name, DeepMine.Name };
         /// <summary>
         /// True only while Buy is inside GrantWildPick, so the grant prefix can tell an amber
         /// purchase from any other wild pick.

@@ -91,8 +91,8 @@ namespace Obmevik.ExpandedPostgame {
                 building.repeatable = true;
                 building.highlightFarms = false;
                 building.icon = spring.Icon;
-                building.displayName = LocalizationManager.ToLocaText("obmevik.expandedpostgame", season + "Geyser", "displayName", season + " Geyser", SystemLanguage.English);
-                AccessTools.Field(typeof(BuildingModel), "description").SetValue(building, LocalizationManager.ToLocaText("obmevik.expandedpostgame", season + "Geyser", "description", "Create a permanent " + season.ToLowerInvariant() + " geyser. Build a Geyser Pump on it to collect rainwater.", SystemLanguage.English));
+                building.displayName = LocalizationManager.ToLocaText(GameIntegration.Id, season + "Geyser", "displayName", season + " Geyser", SystemLanguage.English);
+                AccessTools.Field(typeof(BuildingModel), "description").SetValue(building, LocalizationManager.ToLocaText(GameIntegration.Id, season + "Geyser", "description", "Create a permanent " + season.ToLowerInvariant() + " geyser. Build a Geyser Pump on it to collect rainwater.", SystemLanguage.English));
                 var effect = ScriptableObject.CreateInstance<CreateGeyserEffect>();
                 effect.name = name + "_Create";
                 effect.Spring = spring;

@@ -26,7 +26,7 @@ namespace Obmevik.ExpandedPostgame {
         /// later captures are saved.
         /// </summary>
         internal static void Bind() {
-            var save = ModdedSaveManager.GetSaveData("obmevik.expandedpostgame").CurrentSettlement;
+            var save = ModdedSaveManager.GetSaveData(GameIntegration.Id).CurrentSettlement;
             All = SavedValueReader.Read<List<GladeState>>(save.GetValue("gladeHistory"));
             foreach (var glade in GameIntegration.G.StateService.World.glades) Capture(glade);
             foreach (var glade in GameIntegration.G.StateService.World.gladesExploration) Capture(glade.glade);

@@ -205,7 +205,7 @@ namespace Obmevik.ExpandedPostgame
       grove.SetParent(rotation, false);
       float width = camp.model.size.x, depth = camp.model.size.y;
       var positions = new List<Vector3>();
-      if (camp.ModelName == "obmevik.expandedpostgame_LumberjackHutGrove")
+      if (camp.ModelName == LumberjackHut.Name)
       {
         LumberjackGroveLayout layout = LumberjackGrove.Layout;
         for (int y = 0; y < layout.Side; y++)
@@ -224,14 +224,14 @@ namespace Obmevik.ExpandedPostgame
       {
         var source = tree.prefabs[(camp.Id + i) % tree.prefabs.Length];
         var rotation2 = Quaternion.Euler(0f, (float)random.NextDouble() * 360f, 0f);
-        float scale = camp.ModelName == "obmevik.expandedpostgame_LumberjackHutGrove"
+        float scale = camp.ModelName == LumberjackHut.Name
           ? 1f : .55f;
         Vector3 position = positions[i];
         bool lastCoreBiome = tree.Name == "Last Biome 1" ||
                              tree.Name == "Last Biome 2" ||
                              tree.Name == "Last Biome 3" ||
                              tree.Name == "Last Biome 4";
-        if (camp.ModelName == "obmevik.expandedpostgame_LumberjackHutGrove" &&
+        if (camp.ModelName == LumberjackHut.Name &&
             lastCoreBiome)
         {
           Bounds bounds = TreeBounds(source.transform, rotation2);
@@ -319,7 +319,7 @@ namespace Obmevik.ExpandedPostgame
       // Recursing with "Woodcutters Camp" relies on IsName being false for that name. Otherwise
       // the bonus would be added again.
       if (LumberjackHut.IsName(building))
-        __result += __instance.GetBuildingProductionBonus("Woodcutters Camp");
+        __result += __instance.GetBuildingProductionBonus(LumberjackHut.Original);
     }
   }
 
@@ -332,7 +332,7 @@ namespace Obmevik.ExpandedPostgame
       // Only extra production is boosted. A missing camp entry adds nothing.
       if (!isExtra || !LumberjackHut.Is(building)) return;
       if (GameIntegration.G.StateService.Effects
-        .buildingPercentageExtraProductionBonus.TryGetValue("Woodcutters Camp",
+        .buildingPercentageExtraProductionBonus.TryGetValue(LumberjackHut.Original,
           out float bonus))
         __result += bonus;
     }
@@ -346,7 +346,7 @@ namespace Obmevik.ExpandedPostgame
     {
       // Swaps the model argument, so a hut's rate is computed entirely as the woodcutter camp's.
       if (LumberjackHut.IsName(buildingModel.Name))
-        buildingModel = GameIntegration.Models.GetBuilding("Woodcutters Camp");
+        buildingModel = GameIntegration.Models.GetBuilding(LumberjackHut.Original);
     }
   }
 
@@ -357,7 +357,7 @@ namespace Obmevik.ExpandedPostgame
     static void Postfix(string building, ref int __result)
     {
       if (LumberjackHut.IsName(building) && GameIntegration.G.StateService
-        .Effects.buildingRawStorageBonus.TryGetValue("Woodcutters Camp",
+        .Effects.buildingRawStorageBonus.TryGetValue(LumberjackHut.Original,
           out int bonus)) __result += bonus;
     }
   }
@@ -369,7 +369,7 @@ namespace Obmevik.ExpandedPostgame
     {
       // Hut capacity comes from the camp's storage entry, so hut storages are recalculated
       // whenever the camp's grant changes.
-      if (building != "Woodcutters Camp") return;
+      if (building != LumberjackHut.Original) return;
       foreach (var camp in GameIntegration.G.BuildingsService.Camps.Values.Where(
         LumberjackHut.Is))
         GameIntegration.Call(camp.ProductionStorage, "RecalculateCapacity");
@@ -387,7 +387,7 @@ namespace Obmevik.ExpandedPostgame
       // Either list may be null. Duplicate perk ids are kept.
       __result = (__result ?? new List<string>()).Concat(
         __instance.GetPerksFor(GameIntegration.Models.GetBuilding(
-          "Woodcutters Camp")) ?? new List<string>()).ToList();
+          LumberjackHut.Original)) ?? new List<string>()).ToList();
     }
   }
 
@@ -410,7 +410,7 @@ namespace Obmevik.ExpandedPostgame
     {
       // Mirrors camp perk changes onto huts that are already finished. The camp list is copied
       // before perks are applied.
-      if (__instance.building.Name != "Woodcutters Camp") return;
+      if (__instance.building.Name != LumberjackHut.Original) return;
       foreach (var camp in GameIntegration.G.BuildingsService.Camps.Values
         .Where(camp => LumberjackHut.Is(camp) && camp.IsFinished()).ToArray())
       {
@@ -430,7 +430,7 @@ namespace Obmevik.ExpandedPostgame
     {
       if (LumberjackHut.IsName(building))
         __result = __result.Concat(__instance.GetPerksFor(
-          "Woodcutters Camp")).ToList();
+          LumberjackHut.Original)).ToList();
     }
   }
 
@@ -452,7 +452,7 @@ namespace Obmevik.ExpandedPostgame
       .BuildingModel building, Eremite.Characters.Villagers.VillagerPerkModel
       perk, System.Reflection.MethodBase __originalMethod)
     {
-      if (building.Name != "Woodcutters Camp") return;
+      if (building.Name != LumberjackHut.Original) return;
       // Villager perks are routed through the service's own apply and remove methods, chosen by
       // which method was patched.
       foreach (var villager in GameIntegration.G.VillagersService.Villagers

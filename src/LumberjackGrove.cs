@@ -136,7 +136,7 @@ namespace Obmevik.ExpandedPostgame
       // Only narrows a successful placement, and reads LumberjackGrove.Passage, so Configure must
       // have run first.
       if (!__result || mapObject.ModelName !=
-        "obmevik.expandedpostgame_LumberjackHutGrove") return;
+        LumberjackHut.Name) return;
       var map = GameIntegration.G.MapService;
       for (int y = 0; y < mapObject.Size.y; y++)
         for (int x = 0; x < mapObject.Size.x; x++)

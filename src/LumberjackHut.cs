@@ -36,8 +36,8 @@ internal sealed class LumberjackHut : Serviceable
         Model.name = Name;
         Model.initiallyEssential = false; Model.canBePicked = false; Model.maxAmount = 0;
         Model.replaces = null; Model.dlc = default;
-        Model.displayName = LocalizationManager.ToLocaText("obmevik.expandedpostgame", "LumberjackHut", "displayName", "Lumberjack Hut", SystemLanguage.English);
-        AccessTools.Field(typeof(BuildingModel), "description").SetValue(Model, LocalizationManager.ToLocaText("obmevik.expandedpostgame", "LumberjackHut", "description", "Cuts renewable trees inside the hut. Produces wood and the local trees' bonus resources. Benefits from Woodcutters' Camp bonuses.", SystemLanguage.English));
+        Model.displayName = LocalizationManager.ToLocaText(GameIntegration.Id, "LumberjackHut", "displayName", "Lumberjack Hut", SystemLanguage.English);
+        AccessTools.Field(typeof(BuildingModel), "description").SetValue(Model, LocalizationManager.ToLocaText(GameIntegration.Id, "LumberjackHut", "description", "Cuts renewable trees inside the hut. Produces wood and the local trees' bonus resources. Benefits from Woodcutters' Camp bonuses.", SystemLanguage.English));
 
         var root = new GameObject("Lumberjack Hut Prefab");
         root.transform.SetParent(Plugin.Instance.transform, false);

@@ -23,7 +23,7 @@ namespace Obmevik.ExpandedPostgame
             __state = limit;
             // Only the grove scales the limit, to 4 × tile count + 1 with a minimum of 20. For a
             // 5x5 grove that is 4·25+1 = 101.
-            limit = building.ModelName == "obmevik.expandedpostgame_LumberjackHutGrove"
+            limit = building.ModelName == LumberjackHut.Name
                 ? Math.Max(20, 4 * building.BuildingModel.size.x * building.BuildingModel.size.y + 1) : 20;
         }
         /// <summary>

@@ -21,7 +21,7 @@ namespace Obmevik.ExpandedPostgame
         private static bool Prefix(WikiBuildingsPanel __instance, BuildingModel model, SimplePreview ___simplePreview, ref Component ___currentPreview)
         {
             // Any other building returns true, so the game's own preview runs.
-            if (model == null || model.Name != "obmevik.expandedpostgame_CitadelOutpost") return true;
+            if (model == null || model.Name != GameIntegration.OutpostName) return true;
             OutpostCodexPreview host = __instance.GetComponent<OutpostCodexPreview>();
             if (host == null) host = __instance.gameObject.AddComponent<OutpostCodexPreview>();
             if (host.Preview == null)

@@ -24,7 +24,7 @@ namespace Obmevik.ExpandedPostgame {
 internal static class PostgameOrdersModels {
 	internal static readonly Dictionary<CityOrder, OrderModel> Models = new();
     internal static readonly Dictionary<int, List<string>> Rewards = new();
-    internal static LocaText Text(string key, string value) => LocalizationManager.ToLocaText("obmevik.expandedpostgame", "Orders", key, value);
+    internal static LocaText Text(string key, string value) => LocalizationManager.ToLocaText(GameIntegration.Id, "Orders", key, value);
     internal static bool Owns(string model) => model?.StartsWith("obmevik.expandedpostgame_CityOrder_") == true;
     internal static void Register() {
         // Registration runs only once. A second call returns early so it does not create duplicate
@@ -33,7 +33,7 @@ internal static class PostgameOrdersModels {
         foreach (CityOrder kind in Enum.GetValues(typeof(CityOrder))) {
             var rewards = new List<string>();
             for (int part = 0; part < 3; part++) {
-                CityOrderReward reward = EffectManager.CreateEffect<CityOrderReward>("obmevik.expandedpostgame", "CityOrderRewardV2_" + kind + "_" + part).EffectModel;
+                CityOrderReward reward = EffectManager.CreateEffect<CityOrderReward>(GameIntegration.Id, "CityOrderRewardV2_" + kind + "_" + part).EffectModel;
                 reward.Kind = kind;
                 reward.Part = part;
                 // The label is borrowed from the first goods effect that has one, so rewards group
@@ -45,7 +45,7 @@ internal static class PostgameOrdersModels {
                 rewards.Add(reward.Name);
             }
             Rewards[(int)kind] = rewards;
-            OrderModel model = OrdersManager.New("obmevik.expandedpostgame", "CityOrder_" + kind).Model;
+            OrderModel model = OrdersManager.New(GameIntegration.Id, "CityOrder_" + kind).Model;
             model.displayName = Text(kind.ToString(), CityOrdersData.Name(kind));
             model.hasCustomDeliverText = true;
             model.customDeliverText = Text("Complete" + kind, kind == CityOrder.Packs ? "Deliver" : "Complete");
@@ -318,7 +318,7 @@ internal static class OutpostUnlockGate {
     /// Returning false skips the unlock. Outside an active postgame the outpost building is never
     /// unlocked.
     /// </summary>
-    private static bool Prefix(BuildingModel building) => building.Name != "obmevik.expandedpostgame_CitadelOutpost" || GameIntegration.Active; // campaign cannot acquire/place it
+    private static bool Prefix(BuildingModel building) => building.Name != GameIntegration.OutpostName || GameIntegration.Active; // campaign cannot acquire/place it
 }
 [HarmonyPatch(typeof(GameResultPopup), "SetUpDynamicTexts")]
 internal static class PostgameEntryText {

@@ -221,7 +221,7 @@ namespace Obmevik.ExpandedPostgame
                 await G.StateService.SaveState();
                 MetaStateService.SaveState();
                 WorldStateService.SaveState();
-                ModdedSaveManager.SaveModdedData("obmevik.expandedpostgame");
+                ModdedSaveManager.SaveModdedData(GameIntegration.Id);
                 GameIntegration.WindowOpen = false;
                 await Controller.LoadWorldMap();
             }
@@ -245,7 +245,7 @@ namespace Obmevik.ExpandedPostgame
         private static void ApplyPayout()
         {
             if (State.Departed) return;
-            ModSaveData data = ModdedSaveManager.GetSaveData("obmevik.expandedpostgame");
+            ModSaveData data = ModdedSaveManager.GetSaveData(GameIntegration.Id);
             // The key is built from the settlement's start time and seed, as
             // "payout:<startTime>:<seed>".
             string key = "payout:" + G.StateService.Engine.startTime + ":" + G.StateService.Conditions.seed;

@@ -95,9 +95,9 @@ namespace Obmevik.ExpandedPostgame
                     model.replaces = null;
                     model.maxAmount = 0;
                     model.dlc = DLCType.Base;
-                    model.displayName = LocalizationManager.ToLocaText("obmevik.expandedpostgame", kind.Name, "name", kind.Title, SystemLanguage.English);
+                    model.displayName = LocalizationManager.ToLocaText(GameIntegration.Id, kind.Name, "name", kind.Title, SystemLanguage.English);
                     // The description is not a public field, so it is set through reflection.
-                    AccessTools.Field(typeof(BuildingModel), "description").SetValue(model, LocalizationManager.ToLocaText("obmevik.expandedpostgame", kind.Name, "description", "Sustainably gathers the local biome's large resource nodes. Choose which resource to gather.", SystemLanguage.English));
+                    AccessTools.Field(typeof(BuildingModel), "description").SetValue(model, LocalizationManager.ToLocaText(GameIntegration.Id, kind.Name, "description", "Sustainably gathers the local biome's large resource nodes. Choose which resource to gather.", SystemLanguage.English));
                     List<GathererHutRecipeModel> recipes = new List<GathererHutRecipeModel>();
                     foreach (BuildingModel b in kind.Sources.Select(Settings.GetBuilding))
                     {
