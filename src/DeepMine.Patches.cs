@@ -130,7 +130,7 @@ namespace Obmevik.ExpandedPostgame
         static readonly Dictionary<Material, Material> materials=new Dictionary<Material, Material>();
 
         /// <summary>Shifts only strongly saturated red/orange hues to violet.</summary>
-        static Color Cyan(Color color)
+        static Color Violet(Color color)
         {
             Color.RGBToHSV(color, out float hue, out float saturation, out float value);
             // Warm hues sit on both sides of the 0/1 wrap, so both ends are tested. Pure red (hue
@@ -172,7 +172,7 @@ namespace Obmevik.ExpandedPostgame
                         // Tint colours are shifted too, so an untextured warm material still turns
                         // violet.
                         foreach(string colorProperty in new[]{"_Color","_BaseColor"})
-                            if(clone.HasProperty(colorProperty))clone.SetColor(colorProperty, Cyan(clone.GetColor(colorProperty)));
+                            if(clone.HasProperty(colorProperty))clone.SetColor(colorProperty, Violet(clone.GetColor(colorProperty)));
                         materials[original]=clone;
                     }
                     shared[i]=clone;
@@ -182,7 +182,7 @@ namespace Obmevik.ExpandedPostgame
             }
         }
 
-        internal static Sprite CyanIcon(Sprite source)
+        internal static Sprite VioletIcon(Sprite source)
         {
             if(source==null)return null;
             var oldTarget=RenderTexture.active;
@@ -198,7 +198,7 @@ namespace Obmevik.ExpandedPostgame
                 var copy=new Texture2D((int)rect.width,(int)rect.height,TextureFormat.RGBA32,mipChain:false);
                 copy.ReadPixels(rect,0,0);
                 var pixels=copy.GetPixels();
-                for(int i=0;i<pixels.Length;i++)pixels[i]=Cyan(pixels[i]);
+                for(int i=0;i<pixels.Length;i++)pixels[i]=Violet(pixels[i]);
                 copy.SetPixels(pixels);copy.Apply();
                 return Sprite.Create(copy,new Rect(0,0,copy.width,copy.height),new Vector2(.5f,.5f),source.pixelsPerUnit);
             }

@@ -78,8 +78,8 @@ internal sealed class DeepMine : Serviceable
         Model.prefab = Object.Instantiate(original.prefab, holder.transform);
         Model.prefab.model = Model;
         // A recoloring failure is logged and registration goes on. The icon stays the original's
-        // if CyanIcon throws.
-        try { DeepMineArt.Recolor(Model.prefab.gameObject); Model.icon = DeepMineArt.CyanIcon(original.icon); }
+        // if VioletIcon throws.
+        try { DeepMineArt.Recolor(Model.prefab.gameObject); Model.icon = DeepMineArt.VioletIcon(original.icon); }
         catch (System.Exception exception) { Plugin.Instance.Log("Deep Mine recoloring: " + exception); }
         Settings.Buildings = Settings.Buildings.Concat(new[] { Model }).ToArray();
         ResetCache("buildingsCache");

@@ -116,8 +116,8 @@ namespace Obmevik.ExpandedPostgame {
             }
             // Clears the cache again after the loop, so it is reset even when every geyser already
             // existed.
-            var c = AccessTools.Field(typeof(Settings), "buildingsCache").GetValue(Settings);
-            AccessTools.Field(c.GetType(), "cache").SetValue(c, null);
+            var buildingsCache = AccessTools.Field(typeof(Settings), "buildingsCache").GetValue(Settings);
+            AccessTools.Field(buildingsCache.GetType(), "cache").SetValue(buildingsCache, null);
         }
     }
 

@@ -20,16 +20,16 @@ namespace Obmevik.ExpandedPostgame
     internal sealed class SustainableCampPanel : MonoBehaviour
     {
         private RectTransform root, outputs;
-        private TMPro.TMP_Text treeName, timeText;
+        private TMPro.TMP_Text nodeName, timeText;
         private GameObject arrows;
-        private Image treeImage;
-        private Sprite normalTreeSprite, normalArrowSprite, grayTreeSprite, grayArrowSprite;
-        private CanvasGroup oneTreeNotice;
+        private Image nodeImage;
+        private Sprite normalNodeSprite, normalArrowSprite, grayNodeSprite, grayArrowSprite;
+        private CanvasGroup oneNodeNotice;
         private float noticeStarted;
         private ActivationLock recipeLock;
-        private Button treeButton;
+        private Button nodeButton;
         private GathererHut camp;
-        private string shownTree;
+        private string shownNode;
         private float nextRefresh;
         private TMPro.TMP_FontAsset font;
 
@@ -78,9 +78,9 @@ namespace Obmevik.ExpandedPostgame
             // Built once on first use, then reused for every camp this window shows.
             if (root == null) Build(settings);
             recipeLock.SwitchLock(this, false);
-            // Clearing shownTree and nextRefresh forces a full rebuild for the new camp despite
+            // Clearing shownNode and nextRefresh forces a full rebuild for the new camp despite
             // the throttle.
-            shownTree = null; nextRefresh = 0f; Refresh(); GetComponent<GathererHutPanel>().UpdateLayouts();
+            shownNode = null; nextRefresh = 0f; Refresh(); GetComponent<GathererHutPanel>().UpdateLayouts();
         }
 
         private void Build(Transform settings)
@@ -123,30 +123,30 @@ namespace Obmevik.ExpandedPostgame
             timeText = Text("Time", root, "", new Vector2(1, 1), new Vector2(1, 1), new Vector2(-38, -23), new Vector2(65, 25), 16f,
                 TMPro.TextAlignmentOptions.Right);
 
-            var tree = Rect("Tree choice", root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(36, -80), new Vector2(52, 52));
-            tree.gameObject.AddComponent<Image>().color = Color.clear;
+            var choice = Rect("Tree choice", root, new Vector2(0, 1), new Vector2(0, 1), new Vector2(36, -80), new Vector2(52, 52));
+            choice.gameObject.AddComponent<Image>().color = Color.clear;
             // Falls back to the Wood good icon when the forest sprite is not loaded.
-            Sprite treeSprite = Resources.FindObjectsOfTypeAll<Sprite>().FirstOrDefault(s => s.name == "Icon_Spec_Forest_64x64")
+            Sprite nodeSprite = Resources.FindObjectsOfTypeAll<Sprite>().FirstOrDefault(s => s.name == "Icon_Spec_Forest_64x64")
                 ?? GameIntegration.Good("Wood").icon;
-            var image = Icon("Tree symbol", tree, treeSprite, Vector2.zero, new Vector2(-24f, -24f)); treeImage = image;
-            normalTreeSprite = treeSprite; grayTreeSprite = GraySprite(treeSprite);
-            treeButton = tree.gameObject.AddComponent<Button>(); treeButton.targetGraphic = image; Feedback(treeButton);
+            var image = Icon("Tree symbol", choice, nodeSprite, Vector2.zero, new Vector2(-24f, -24f)); nodeImage = image;
+            normalNodeSprite = nodeSprite; grayNodeSprite = GraySprite(nodeSprite);
+            nodeButton = choice.gameObject.AddComponent<Button>(); nodeButton.targetGraphic = image; Feedback(nodeButton);
             Sprite sourceArrowSprite = Resources.FindObjectsOfTypeAll<Sprite>().FirstOrDefault(s => s.name == "FRAME_Swap");
-            var change = Icon("Change tree", tree, sourceArrowSprite, Vector2.zero, Vector2.zero);
+            var change = Icon("Change tree", choice, sourceArrowSprite, Vector2.zero, Vector2.zero);
             arrows = change.gameObject; normalArrowSprite = sourceArrowSprite; grayArrowSprite = GraySprite(sourceArrowSprite);
-            treeButton.onClick.AddListener(() =>
+            nodeButton.onClick.AddListener(() =>
             {
                 // With a single node type there is nothing to cycle to, so a click only shows the
                 // notice.
                 if (SustainableCamps.Nodes(camp).Length == 1) { ShowNotice(); return; }
                 HideNotice();
                 SustainableCamps.Next(camp);
-                shownTree = null; nextRefresh = 0f; Refresh();
+                shownNode = null; nextRefresh = 0f; Refresh();
             });
-            tree.gameObject.AddComponent<Eremite.View.HUD.SimpleTooltipRemoteTrigger>().SetUp(
+            choice.gameObject.AddComponent<Eremite.View.HUD.SimpleTooltipRemoteTrigger>().SetUp(
                 () => SustainableCamps.Selected(camp)?.displayName.Text ?? "Tree",
                 () => "Choose which node to gather. Current jobs finish before switching.");
-            treeName = Text("Tree", root, "", new Vector2(0, 1), new Vector2(1, 1), new Vector2(34, -80), new Vector2(-92, 32), 18f,
+            nodeName = Text("Tree", root, "", new Vector2(0, 1), new Vector2(1, 1), new Vector2(34, -80), new Vector2(-92, 32), 18f,
                 TMPro.TextAlignmentOptions.Left);
             outputs = Rect("Tree outputs", root, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(0f, -151f), new Vector2(-20f, 60f));
             var divider = Rect("Divider", root, new Vector2(0f, 1f), new Vector2(1f, 1f), new Vector2(0f, -48f), new Vector2(-20f, 1f)).gameObject.AddComponent<Image>();
@@ -179,20 +179,20 @@ namespace Obmevik.ExpandedPostgame
 
         private void ShowNotice()
         {
-            if (oneTreeNotice == null)
+            if (oneNodeNotice == null)
             {
                 var area = Rect("Single tree notice", root, new Vector2(0, 1), new Vector2(1, 1), new Vector2(0, -113), new Vector2(-20, 36));
                 var image = area.gameObject.AddComponent<Image>(); image.color = new Color(.035f, .065f, .025f, .97f); image.raycastTarget = false;
                 var outline = area.gameObject.AddComponent<Outline>(); outline.effectColor = new Color(.45f, .35f, .17f); outline.effectDistance = new Vector2(1, 1);
-                oneTreeNotice = area.gameObject.AddComponent<CanvasGroup>(); oneTreeNotice.blocksRaycasts = false; oneTreeNotice.interactable = false;
+                oneNodeNotice = area.gameObject.AddComponent<CanvasGroup>(); oneNodeNotice.blocksRaycasts = false; oneNodeNotice.interactable = false;
                 Text("Message", area, "Only one node type in this biome!", Vector2.zero, Vector2.one, Vector2.zero, new Vector2(-12, -4), 18f, TMPro.TextAlignmentOptions.Center);
             }
             // Drawn last so it covers the outputs. Update fades it in from alpha 0, using unscaled
             // time so it still animates while the game is paused.
-            oneTreeNotice.transform.SetAsLastSibling(); oneTreeNotice.gameObject.SetActive(true); oneTreeNotice.alpha = 0f; noticeStarted = Time.unscaledTime;
+            oneNodeNotice.transform.SetAsLastSibling(); oneNodeNotice.gameObject.SetActive(true); oneNodeNotice.alpha = 0f; noticeStarted = Time.unscaledTime;
         }
 
-        private void HideNotice() { if (oneTreeNotice != null) oneTreeNotice.gameObject.SetActive(false); }
+        private void HideNotice() { if (oneNodeNotice != null) oneNodeNotice.gameObject.SetActive(false); }
         /// <summary>
         /// Hidden on disable so it does not reappear when the window reopens.
         /// </summary>
@@ -200,13 +200,13 @@ namespace Obmevik.ExpandedPostgame
 
         private void Update()
         {
-            if (oneTreeNotice == null || !oneTreeNotice.gameObject.activeSelf) return;
+            if (oneNodeNotice == null || !oneNodeNotice.gameObject.activeSelf) return;
             float elapsed = Time.unscaledTime - noticeStarted;
             // The notice is hidden once the panel is no longer visible or after 4 seconds.
             if (root == null || !root.gameObject.activeInHierarchy || elapsed >= 4f) { HideNotice(); return; }
             // Fades in over the first 0.15 s and out over the last 0.6 s of a 4 s showing. For
             // example, at 3.7 s the alpha is min(1, 0.3 / 0.6) = 0.5.
-            oneTreeNotice.alpha = Mathf.Min(Mathf.Clamp01(elapsed / .15f), Mathf.Clamp01((4f - elapsed) / .6f));
+            oneNodeNotice.alpha = Mathf.Min(Mathf.Clamp01(elapsed / .15f), Mathf.Clamp01((4f - elapsed) / .6f));
         }
 
         internal void Refresh()
@@ -215,40 +215,40 @@ namespace Obmevik.ExpandedPostgame
             // s of unscaled time.
             if (root == null || !root.gameObject.activeInHierarchy || camp == null || Time.unscaledTime < nextRefresh) return;
             nextRefresh = Time.unscaledTime + .2f;
-            ResourceModel tree = SustainableCamps.Selected(camp);
+            ResourceModel node = SustainableCamps.Selected(camp);
             // With no eligible node, the button is disabled and the outputs and time are left as
             // they were, unless the camp was just switched to and they are the previous camp's.
-            if (tree == null)
+            if (node == null)
             {
-                treeName.text = "No eligible nodes in this biome"; treeButton.interactable = false;
-                if (shownTree == null) { timeText.text = ""; treeImage.sprite = normalTreeSprite; foreach (Transform child in outputs) Destroy(child.gameObject); }
+                nodeName.text = "No eligible nodes in this biome"; nodeButton.interactable = false;
+                if (shownNode == null) { timeText.text = ""; nodeImage.sprite = normalNodeSprite; foreach (Transform child in outputs) Destroy(child.gameObject); }
                 return;
             }
-            GathererHutRecipeModel recipe = SustainableCamps.Recipe(camp, tree);
+            GathererHutRecipeModel recipe = SustainableCamps.Recipe(camp, node);
             // The production time is recomputed on every refresh because building effects can
             // change it while the node stays the same.
             float seconds = GameIntegration.G.EffectsService.GetBuildingProductionTime(camp, recipe, recipe.productionTime);
             timeText.text = TimeSpan.FromSeconds(seconds).ToString(@"mm\:ss");
             // The rest of the panel is rebuilt only when the selected node changes.
-            if (shownTree == tree.Name) return;
-            shownTree = tree.Name; treeName.text = tree.displayName.Text;
+            if (shownNode == node.Name) return;
+            shownNode = node.Name; nodeName.text = node.displayName.Text;
             // A biome with one node type gets a grayed button and arrows, but the button stays
             // clickable so the notice can appear.
             bool single = SustainableCamps.Nodes(camp).Length == 1;
-            treeButton.interactable = true; arrows.SetActive(true);
-            treeImage.sprite = tree.Icon; treeImage.color = single ? new Color(.4f, .4f, .4f) : Color.white;
+            nodeButton.interactable = true; arrows.SetActive(true);
+            nodeImage.sprite = node.Icon; nodeImage.color = single ? new Color(.4f, .4f, .4f) : Color.white;
             var arrowImage = arrows.GetComponent<Image>(); arrowImage.sprite = single ? grayArrowSprite : normalArrowSprite;
-            var colors = treeButton.colors; colors.normalColor = single ? new Color(.55f, .55f, .55f) : Color.white;
+            var colors = nodeButton.colors; colors.normalColor = single ? new Color(.55f, .55f, .55f) : Color.white;
             colors.highlightedColor = single ? new Color(.65f, .65f, .65f) : new Color(1f, .88f, .55f);
-            colors.pressedColor = single ? new Color(.4f, .4f, .4f) : new Color(.6f, .48f, .3f); treeButton.colors = colors;
+            colors.pressedColor = single ? new Color(.4f, .4f, .4f) : new Color(.6f, .48f, .3f); nodeButton.colors = colors;
             arrowImage.color = single ? new Color(.55f, .55f, .55f) : Color.white;
             // Destroy is deferred to the end of the frame. Deactivating first hides the old
             // outputs at once.
             foreach (Transform child in outputs) { var go = child.gameObject; go.SetActive(false); Destroy(go); }
             // The main product goes first and is shown as a 100% chance, followed by the extra
             // productions.
-            var outputsToShow = new List<GoodRefChance> { new GoodRefChance { good = tree.production.good, amount = tree.production.amount, chance = 1f } };
-            outputsToShow.AddRange(tree.extraProduction);
+            var outputsToShow = new List<GoodRefChance> { new GoodRefChance { good = node.production.good, amount = node.production.amount, chance = 1f } };
+            outputsToShow.AddRange(node.extraProduction);
             for (int index = 0; index < outputsToShow.Count; index++)
             {
                 var outputData = outputsToShow[index];

@@ -53,12 +53,12 @@ namespace Obmevik.ExpandedPostgame {
                 // Resolved glade events beyond the remembered calming ones go to hidden glades,
                 // capped at the hidden count. With 5 hidden, 7 resolved and 4 evaluated, this
                 // gives 3.
-                int done4 = Math.Min(hidden, Math.Max(0, knownResolved - evaluatedKnown));
+                int hiddenDone = Math.Min(hidden, Math.Max(0, knownResolved - evaluatedKnown));
                 total += hidden;
-                done += done4;
+                done += hiddenDone;
                 if (level == DangerLevel.Forbidden) {
                     forbidden += hidden;
-                    forbiddenDone += done4;
+                    forbiddenDone += hiddenDone;
                 }
             }
         }

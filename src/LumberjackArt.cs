@@ -223,7 +223,7 @@ namespace Obmevik.ExpandedPostgame
       for (int i = 0; i < positions.Count; i++)
       {
         var source = tree.prefabs[(camp.Id + i) % tree.prefabs.Length];
-        var rotation2 = Quaternion.Euler(0f, (float)random.NextDouble() * 360f, 0f);
+        var facing = Quaternion.Euler(0f, (float)random.NextDouble() * 360f, 0f);
         float scale = camp.ModelName == LumberjackHut.Name
           ? 1f : .55f;
         Vector3 position = positions[i];
@@ -234,7 +234,7 @@ namespace Obmevik.ExpandedPostgame
         if (camp.ModelName == LumberjackHut.Name &&
             lastCoreBiome)
         {
-          Bounds bounds = TreeBounds(source.transform, rotation2);
+          Bounds bounds = TreeBounds(source.transform, facing);
           // Shrinks the tree until its wider horizontal side is at most 2.8 units and never
           // enlarges it. A 5.6-wide tree gets scale 0.5 and spans ceil(2.8 + 0.1) = 3 cells.
           scale = Mathf.Min(1f, 2.8f / Mathf.Max(.01f,
@@ -272,12 +272,12 @@ namespace Obmevik.ExpandedPostgame
           Vector3 centerShift = new Vector3(.5f, 0f, .5f) * scale;
           // Keeps the prefab point (0.5, 0, 0.5) fixed when yawing, so the tree turns about its
           // cell centre instead of its pivot.
-          position += centerShift - (rotation2 * centerShift);
+          position += centerShift - (facing * centerShift);
         }
         var decorative = new GameObject("Decorative " + tree.Name).transform;
         decorative.SetParent(grove, false);
         decorative.localPosition = position;
-        decorative.localRotation = rotation2;
+        decorative.localRotation = facing;
         decorative.localScale = Vector3.one * scale;
         // Only visible meshes are copied, onto bare objects. No colliders or scripts from the tree
         // prefab come along, and materials are shared, not tinted.

@@ -245,13 +245,13 @@ namespace Obmevik.ExpandedPostgame
             image.sprite = icon();
             image.preserveAspect = true;
             image.raycastTarget = false;
-            var n = PostgameHud.NewRect("Count", tile);
+            var counterRect = PostgameHud.NewRect("Count", tile);
             // The counter extends below and past the sides of the tile so numbers wider than the
             // tile still fit.
-            n.anchorMin = new Vector2(-.1f, -.22f);
-            n.anchorMax = new Vector2(1.1f, .18f);
-            n.offsetMin = n.offsetMax = Vector2.zero;
-            var text = Text(n, counter(), 16);
+            counterRect.anchorMin = new Vector2(-.1f, -.22f);
+            counterRect.anchorMax = new Vector2(1.1f, .18f);
+            counterRect.offsetMin = counterRect.offsetMax = Vector2.zero;
+            var text = Text(counterRect, counter(), 16);
             text.alignment = TextAlignmentOptions.Center;
             refresh.Add(() => { image.sprite = icon(); text.text = counter(); });
             return button;
@@ -841,11 +841,11 @@ namespace Obmevik.ExpandedPostgame
                 fontStyle = native.GetComponentsInChildren<TMP_Text>(true).FirstOrDefault(t => t.font != null);
                 buttonStyle = native.GetComponentsInChildren<Button>(true).Select(b => b.targetGraphic as Image)
                     .FirstOrDefault(i => i != null && i.sprite != null && (i.type == Image.Type.Sliced || i.sprite.border.sqrMagnitude > 0));
-                var removedPanelButton = Resources.FindObjectsOfTypeAll<BuildingUpgradesPanel>().FirstOrDefault();
-                var removedUpgradeButton = removedPanelButton == null ? null : AccessTools.Field(typeof(BuildingUpgradesPanel), "upgradeButton").GetValue(removedPanelButton) as Button;
+                var upgradesPanel = Resources.FindObjectsOfTypeAll<BuildingUpgradesPanel>().FirstOrDefault();
+                var upgradeButton = upgradesPanel == null ? null : AccessTools.Field(typeof(BuildingUpgradesPanel), "upgradeButton").GetValue(upgradesPanel) as Button;
                 // The upgrade button's graphic, when one is loaded, takes precedence over the
                 // first sliced button image found in the panel.
-                if (removedUpgradeButton != null) buttonStyle = removedUpgradeButton.targetGraphic as Image;
+                if (upgradeButton != null) buttonStyle = upgradeButton.targetGraphic as Image;
                 var storage = (Component)AccessTools.Field(typeof(InstitutionPanel), "storagePanel").GetValue(native);
                 backgroundStyle = storage.GetComponentsInChildren<Image>(true)
                     .FirstOrDefault(i => i.sprite != null && i.type == Image.Type.Sliced);
@@ -857,7 +857,6 @@ namespace Obmevik.ExpandedPostgame
                     .FirstOrDefault(i => i.sprite != null && (i.type == Image.Type.Sliced || i.sprite.border.sqrMagnitude > 0));
                 styledPanel = native;
             }
-            var tabImageStyle = tabStyle;
             hostRect = (RectTransform)host.transform;
             // The original geometry must be captured before the anchors and size below are
             // changed, or Restore would put back the modified values.
@@ -935,7 +934,7 @@ namespace Obmevik.ExpandedPostgame
                 rect.anchorMax = new Vector2((index + 1) / (float)labels.Length, 1);
                 rect.offsetMin = new Vector2(2, 0);
                 rect.offsetMax = new Vector2(-2, 0);
-                if (tabImageStyle != null) CopyStyle(tabImageStyle, button.GetComponent<Image>());
+                if (tabStyle != null) CopyStyle(tabStyle, button.GetComponent<Image>());
                 var iconRect = PostgameHud.NewRect(labels[index], rect);
                 iconRect.anchorMax = iconRect.anchorMin = new Vector2(.5f, .5f);
                 iconRect.sizeDelta = index == 0 ? new Vector2(36, 36) : new Vector2(27, 27);
