@@ -217,10 +217,10 @@ namespace Obmevik.ExpandedPostgame
         }
         internal static void Observe(double delta)
         {
-            var sim = GameIntegration.G;
+            var services = GameIntegration.G;
             // One snapshot of living villagers is shared by every percentage and count goal in
             // this pass.
-            var pop = sim.VillagersService.Villagers.Values.Where(v => v.IsAlive()).ToArray();
+            var pop = services.VillagersService.Villagers.Values.Where(v => v.IsAlive()).ToArray();
             foreach (var record in State.Orders.Where(o => o.Selection >= 0 && !o.Completed))
             {
                 double amount = 0;
@@ -228,7 +228,7 @@ namespace Obmevik.ExpandedPostgame
                 switch (record.Selected)
                 {
                     case CityOrder.Outpost:
-                        amount = sim.BuildingsService.Institutions.Values.Any(b => b.ModelName == GameIntegration.OutpostName && b.IsFinished()) ? 1 : 0;
+                        amount = services.BuildingsService.Institutions.Values.Any(b => b.ModelName == GameIntegration.OutpostName && b.IsFinished()) ? 1 : 0;
                         condition = amount >= 1;
                         break;
                     case CityOrder.Calm:
@@ -269,7 +269,7 @@ namespace Obmevik.ExpandedPostgame
                         break;
                     case CityOrder.Standing4:
                     case CityOrder.Standing6:
-                        var towns = sim.StateService.Trade.tradeTowns;
+                        var towns = services.StateService.Trade.tradeTowns;
                         // The weakest trading town decides the standing. With no towns the amount
                         // is 0 and the goal is never met.
                         amount = towns.Count == 0 ? 0 : towns.Min(t => t.standingLevel);
@@ -278,8 +278,8 @@ namespace Obmevik.ExpandedPostgame
                     case CityOrder.Packs:
                         // Vanilla trades use singular names such as
                         // "Pack of Luxury Goods".
-                        var luxury = sim.StorageService.GetAmount(GameIntegration.Good("Pack of Luxury Goods").Name);
-                        var packs = sim.StorageService.GetAmount(GameIntegration.Good("Pack of Trade Goods").Name);
+                        var luxury = services.StorageService.GetAmount(GameIntegration.Good("Pack of Luxury Goods").Name);
+                        var packs = services.StorageService.GetAmount(GameIntegration.Good("Pack of Trade Goods").Name);
                         amount = luxury;
                         record.SecondaryAmount = packs;
                         // These thresholds match the quantities removed in Complete.
@@ -294,7 +294,7 @@ namespace Obmevik.ExpandedPostgame
                         condition = amount >= 1000;
                         break;
                     case CityOrder.FoodStock:
-                        amount = Settings.Goods.Where(good => good.eatable || good.Name.StartsWith("[Food Raw] ") || good.Name.StartsWith("[Food Processed] ")).Sum(good => sim.StorageService.GetAmount(good.Name));
+                        amount = Settings.Goods.Where(good => good.eatable || good.Name.StartsWith("[Food Raw] ") || good.Name.StartsWith("[Food Processed] ")).Sum(good => services.StorageService.GetAmount(good.Name));
                         // The condition is strictly greater than 2000, which is why Target lists
                         // 2001.
                         condition = amount > 2000;
@@ -307,11 +307,11 @@ namespace Obmevik.ExpandedPostgame
                     case CityOrder.Resolve:
                         // The lowest rounded resolve among the species present is used, so every
                         // species must reach 40.
-                        amount = pop.Length == 0 ? 0 : pop.Select(v => v.Race).Distinct().Min(r => sim.ResolveService.GetRoundedResolveFor(r));
+                        amount = pop.Length == 0 ? 0 : pop.Select(v => v.Race).Distinct().Min(r => services.ResolveService.GetRoundedResolveFor(r));
                         condition = pop.Length > 0 && amount >= 40;
                         break;
                     case CityOrder.Mysteries:
-                        amount = sim.StateService.SeasonalEffects.effects.Values.Count(e => !e.isPositive);
+                        amount = services.StateService.SeasonalEffects.effects.Values.Count(e => !e.isPositive);
                         condition = amount == 0;
                         break;
                 }
